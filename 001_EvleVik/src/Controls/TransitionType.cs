@@ -1,0 +1,18 @@
+namespace EvleVik.Controls
+{
+    public enum TransitionType
+    {
+        /// <summary>
+        /// None is -1, which keeps Default at zero, the enum's default value.
+        /// </summary>
+        None = -1,
+        Default = 0,
+        Fade = 1,
+        Flip = 2,
+        Scale = 3,
+        SlideFromLeft = 4,
+        SlideFromRight = 5,
+        SlideFromTop = 6,
+        SlideFromBottom = 7,
+    }
+}

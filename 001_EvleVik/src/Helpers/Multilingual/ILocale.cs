@@ -1,0 +1,10 @@
+namespace EvleVik.Helpers.Multilingual
+{
+    public interface ILocale
+    {
+        /// <summary>
+        /// Returned as a string, so callers compare culture names themselves.
+        /// </summary>
+        string InstalledUiCulture { get; }
+    }
+}
