@@ -13,7 +13,6 @@ using Humanizer;
 using Humanizer.Configuration;
 using Humanizer.DateTimeHumanizeStrategy;
 using EvleVik.MonkeyCache.FileStore;
-using EvleVik.Features.Admin.Models;
 using EvleVik.Features.Admin.ViewModels;
 using EvleVik.Features.Admin.Views;
 using EvleVik.Features.Cluster.ViewModels;

@@ -11,7 +11,6 @@ using EvleVik.BLE.Utils;
 using EvleVik.Extensions;
 using EvleVik.Helpers;
 using EvleVik.Helpers.Net;
-using EvleVik.Helpers.XF;
 using EvleVik.Services;
 using SH.Shared;
 using SH.Shared.Dto;

@@ -17,7 +17,7 @@ using EvleVik.Helpers;
 using EvleVik.Helpers.Multilingual;
 using EvleVik.Models;
 using EvleVik.ViewModels.BaseViewModels;
-using WELREVEL.Shared;
+using SH.Shared;
 using Xamarin.Essentials;
 using static System.DateTime;
 

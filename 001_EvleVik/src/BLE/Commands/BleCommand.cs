@@ -9,7 +9,6 @@ using EvleVik.BLE.Logger;
 using EvleVik.BLE.Utils;
 using EvleVik.Extensions;
 using EvleVik.Features.Settings.Models;
-using EvleVik.Utils;
 using SH.Shared;
 
 namespace EvleVik.BLE.Commands

@@ -7,8 +7,6 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using Xamarin.Forms.Internals;
 using EvleVik.BLE.Utils;
-using BitUtility;
-using EvleVik.BLE.Stack;
 using SH.Shared;
 using EvleVik.BLE.Commands;
 using EvleVik.BLE.Logger;

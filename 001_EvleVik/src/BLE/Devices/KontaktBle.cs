@@ -1,4 +1,3 @@
-using EvleVik.BLE.Commands.Stepper;
 using Plugin.BluetoothLE;
 using EvleVik.BLE.Commands;
 using EvleVik.BLE.Utils;
@@ -7,14 +6,12 @@ using EvleVik.Helpers.Net;
 using EvleVik.Models;
 using SH.Shared;
 using SH.Shared.Dto;
-using SH.Shared.UDP;
 using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using Xamarin.Forms.Internals;
 using static EvleVik.BLE.Commands.ButtonCommand;
-using BitUtility;
 using Prism.Ioc;
 using Xamarin.Essentials;
 

@@ -5,7 +5,6 @@ using EvleVik.BLE.Commands.TrafficLight;
 using EvleVik.BLE.Logger;
 using EvleVik.BLE.Utils;
 using EvleVik.Helpers;
-using EvleVik.Utils;
 using SH.Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using EvleVik.BLE.Devices;
-using EvleVik.Common.Utils;
 using EvleVik.Features.Settings.Models;
 using Xamarin.Essentials;
 using static System.Console;

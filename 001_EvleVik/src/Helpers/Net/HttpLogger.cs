@@ -1,6 +1,6 @@
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
-using WELREVEL.Shared.Dto;
+using SH.Shared.Dto;
 using Serilog;
 
 namespace EvleVik.Helpers.Net

@@ -1,4 +1,3 @@
-using EvleVik.Assets;
 using EvleVik.Models;
 using System;
 using System.Diagnostics.CodeAnalysis;

@@ -5,7 +5,6 @@ using Prism.Services;
 using Prism.Navigation;
 
 using EvleVik.Models;
-using SH.Shared.Helpers;
 
 namespace EvleVik.ViewModels.BaseViewModels
 {

@@ -1,4 +1,3 @@
-using EvleVik.Services.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -10,14 +10,12 @@ using Prism.Navigation;
 using Prism.Services;
 using EvleVik.Extensions;
 using EvleVik.Features.Favorites.Models;
-using EvleVik.Views.Pages;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Essentials;
 using EvleVik.Helpers;
 using EvleVik.Helpers.NuGet;
 using EvleVik.Models;
 using EvleVik.Resources;
-using EvleVik.ScopedServices;
 using EvleVik.ViewModels.BaseViewModels;
 
 

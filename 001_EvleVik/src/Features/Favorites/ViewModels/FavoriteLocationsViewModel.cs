@@ -10,7 +10,7 @@ using Prism.Navigation;
 using Prism.Services;
 using Prism.Commands;
 using Humanizer;
-using WELREVEL.Shared.Dto;
+using SH.Shared.Dto;
 using EvleVik.Resources;
 using EvleVik.ViewModels.BaseViewModels;
 using EvleVik.Features.Favorites.Models;

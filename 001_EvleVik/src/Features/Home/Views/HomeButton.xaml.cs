@@ -1,6 +1,6 @@
 using System.Windows.Input;
-using EvleVik.Effects;
 using EvleVik.Helpers;
+using EvleVik.Effects;
 using EvleVik.Views.BaseViews;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

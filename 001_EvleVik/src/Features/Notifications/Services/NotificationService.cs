@@ -10,8 +10,6 @@ using EvleVik.Features.Notifications.Shiny;
 using EvleVik.Helpers;
 using EvleVik.Helpers.Net;
 using SH.Shared.Dto;
-using SH.Shared.Logging;
-using SH.Tracing;
 using Shiny;
 using Shiny.Jobs;
 using Xamarin.Essentials;

@@ -4,13 +4,11 @@ using System.Threading.Tasks;
 using Microsoft.AppCenter.Crashes;
 using EvleVik.Features.Notifications.Services;
 using EvleVik.Features.Settings.Models;
-using EvleVik.Logging;
 using EvleVik.Shiny;
 using Shiny;
 using Shiny.Jobs;
 using Shiny.Notifications;
 using SH.Shared.Dto;
-using SH.Tracing;
 
 namespace EvleVik.Features.Notifications.Shiny
 {

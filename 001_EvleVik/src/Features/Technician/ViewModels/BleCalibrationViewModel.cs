@@ -1,6 +1,6 @@
 using Prism.Navigation;
 using Prism.Services;
-using WELREVEL.Shared.Dto;
+using SH.Shared.Dto;
 using Xamarin.Forms;
 using System;
 using System.Collections.Generic;
@@ -12,7 +12,7 @@ using Humanizer;
 using Prism.Commands;
 using EvleVik.BLE.RssiAnalyzer;
 using EvleVik.Helpers;
-using WELREVEL.Shared;
+using SH.Shared;
 using EvleVik.BLE.Utils;
 
 namespace EvleVik.Features.Technician.ViewModels
@@ -181,7 +181,7 @@ namespace EvleVik.Features.Technician.ViewModels
             RaisePropertyChanged(nameof(CaptureStatus));
             // Each capture adds a fresh subscription. Stopping, or leaving the page, removes it
             // under the same message name, so only one handler stays active at a time.
-            MessagingCenter.Subscribe<object, App.BLE.Devices.IBleDevice>(this, "BleDeviceRssiUpdated", (sender, device) =>
+            MessagingCenter.Subscribe<object, EvleVik.BLE.Devices.IBleDevice>(this, "BleDeviceRssiUpdated", (sender, device) =>
             {
                 // Only known beacons are kept. Unknown advertisers never reach the target samples
                 // or the neighbour readings.
@@ -293,7 +293,7 @@ namespace EvleVik.Features.Technician.ViewModels
         /// </summary>
         private void StopCapturing(bool save)
         {
-            MessagingCenter.Unsubscribe<object, App.BLE.Devices.IBleDevice>(this, "BleDeviceRssiUpdated");
+            MessagingCenter.Unsubscribe<object, EvleVik.BLE.Devices.IBleDevice>(this, "BleDeviceRssiUpdated");
             if (save)
             {
                 var captureDto = new RssiCaptureDto

@@ -4,7 +4,6 @@ using System.Linq;
 using Prism.Commands;
 using Prism.Navigation;
 using Prism.Services;
-using EvleVik.Constants;
 using EvleVik.Extensions;
 using EvleVik.Helpers;
 using EvleVik.Models;

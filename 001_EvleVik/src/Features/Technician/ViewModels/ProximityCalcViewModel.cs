@@ -16,16 +16,16 @@ using Xamarin.Forms;
 namespace EvleVik.Features.Technician.ViewModels
 {
 using Services;
-using App.BLE.Devices;
-using App.BLE.RssiAnalyzer;
-using App.BLE.Utils;
-using App.Extensions;
-using App.Helpers;
-using App.Helpers.NuGet;
-using App.Models;
-using App.ViewModels.BaseViewModels;
-using Shared;
-using App.Services;
+using EvleVik.BLE.Devices;
+using EvleVik.BLE.RssiAnalyzer;
+using EvleVik.BLE.Utils;
+using EvleVik.Extensions;
+using EvleVik.Helpers;
+using EvleVik.Helpers.NuGet;
+using EvleVik.Models;
+using EvleVik.ViewModels.BaseViewModels;
+using SH.Shared;
+using EvleVik.Services;
 using Helpers;
 
 public class ProximityCalcViewModel :  ShBaseViewModel, IIAutoInitialize

@@ -7,7 +7,7 @@ using EvleVik.Helpers;
 using EvleVik.Models;
 using EvleVik.Services;
 using EvleVik.Views.BaseViews;
-using WELREVEL.Shared.Dto;
+using SH.Shared.Dto;
 using Xamarin.CommunityToolkit.Markup;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

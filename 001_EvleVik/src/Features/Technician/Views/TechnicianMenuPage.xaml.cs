@@ -1,10 +1,7 @@
 using Xamarin.Forms;
-using EvleVik.ViewModels.Bases;
 using EvleVik.Features.Technician.ViewModels;
-using EvleVik.Services.Interfaces;
 using Prism.Navigation;
 using EvleVik.Features;
-using EvleVik.Features.Technician.RequestParameters;
 using EvleVik.Views.BaseViews;
 
 namespace EvleVik.Features.Technician.Views

@@ -21,8 +21,6 @@ using EvleVik.ViewModels.BaseViewModels;
 using EvleVik.Services.Common;
 using EvleVik.Features.Home.ViewModels;
 using EvleVik.Features.Transit.Models;
-using SignalRApp;
-using EvleVik.Helpers.RadioCommand;
 namespace EvleVik.Features.Transit.Services
 {
     /// <summary>

@@ -8,7 +8,6 @@ using EvleVik.Helpers;
 using EvleVik.Helpers.Multilingual;
 using EvleVik.Helpers.Net;
 using EvleVik.Helpers.NuGet;
-using EvleVik.Infrastructure.Models;
 using EvleVik.Resources;
 using EvleVik.Services.Common;
 using EvleVik.ViewModels.BaseViewModels;

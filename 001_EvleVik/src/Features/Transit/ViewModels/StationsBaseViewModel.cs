@@ -5,7 +5,6 @@ using Prism.Navigation;
 using Prism.Services;
 using EvleVik.Features.Home.ViewModels;
 using EvleVik.Services.Common;
-using EvleVik.Services.Common.Settings;
 using SH.Shared.Transit;
 
 namespace EvleVik.Features.Transit.ViewModels

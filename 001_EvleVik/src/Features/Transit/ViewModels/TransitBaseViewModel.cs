@@ -9,7 +9,6 @@ using EvleVik.Helpers;
 using EvleVik.Helpers.Multilingual;
 using EvleVik.Models;
 using EvleVik.Services.Common;
-using EvleVik.Services.Common.Settings;
 using EvleVik.ViewModels.BaseViewModels;
 using SH.Shared.Transit;
 using SH.Shared.Transit.DriverConsole;

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using Prism.Events;
 using Prism.Navigation;
 
-using EvleVik.Constants;
 using EvleVik.Features.Transit.ViewModels;
 using EvleVik.Helpers;
 using EvleVik.Views.BaseViews;

@@ -51,7 +51,7 @@ public virtual VehicleType VehicleType => Stop.TrainStation ? VehicleType.Train 
 public virtual string AccessibilityName =>
 Stop == null ? string.Empty :
 (
-string.Join(App.Helpers.XfConfig.AccessibilitySeparator,
+string.Join(EvleVik.Helpers.XfConfig.AccessibilitySeparator,
 new string[]
 {
 (VehicleType == VehicleType.None) ? null : VehicleType.GetDescription(),

@@ -154,7 +154,7 @@ private bool _isFerry;
 /// </summary>
 private static class MyStrings
 {
-public static readonly string StopCode = App.Resources.AppResources.Transit_StopCode;
+public static readonly string StopCode = EvleVik.Resources.AppResources.Transit_StopCode;
 }
 }
 }

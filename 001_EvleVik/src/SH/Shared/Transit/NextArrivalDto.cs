@@ -130,9 +130,9 @@ int minutes = Convert.ToInt32(ExpectedArrivalTime.Subtract(DateTime.Now).TotalMi
 // Zero minutes is read out as the "now" text rather than "0 minutes".
 if (minutes != default)
 {
-return $"{minutes} {App.Helpers.Multilingual.Translator.Minutes}";
+return $"{minutes} {EvleVik.Helpers.Multilingual.Translator.Minutes}";
 }
-return App.Helpers.Multilingual.Translator.Now;
+return EvleVik.Helpers.Multilingual.Translator.Now;
 }
 }
 
@@ -144,7 +144,7 @@ if (!string.IsNullOrWhiteSpace(ArrivalPlatformName)) return string.Join(" ", new
 return string.Empty;
 }
 }
-public virtual string AccessibilityName => string.Join(App.Helpers.XfConfig.AccessibilitySeparator, new string[] { LineName, Destination, ArrivalPlatform, HumanizedExpectedArrivalTime });
+public virtual string AccessibilityName => string.Join(EvleVik.Helpers.XfConfig.AccessibilitySeparator, new string[] { LineName, Destination, ArrivalPlatform, HumanizedExpectedArrivalTime });
 
 /// <summary>
 /// Booked when the current booking names this stop's code and this vehicle; both Stop and
@@ -162,7 +162,7 @@ _driverConsoleService.BookingRequest.VehicleRef == VehicleRef;
 /// Resolved from the container when the type first loads, so the container has to be ready before
 /// any NextArrivalDto is used.
 /// </summary>
-private readonly static IDriverConsoleService _driverConsoleService = App.App.ContainerProvider.Resolve<IDriverConsoleService>();
+private readonly static IDriverConsoleService _driverConsoleService = EvleVik.App.ContainerProvider.Resolve<IDriverConsoleService>();
 private GtfsStopDto _stop;
 
 /// <summary>

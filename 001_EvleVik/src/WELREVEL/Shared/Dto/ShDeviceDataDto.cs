@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 
-namespace WELREVEL.Shared.Dto
+namespace SH.Shared.Dto
 {
     public class ShDeviceDataDto : INotifyPropertyChanged
     {

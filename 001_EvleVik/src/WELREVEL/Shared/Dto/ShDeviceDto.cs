@@ -1,15 +1,15 @@
 using Newtonsoft.Json;
 using EvleVik.Helpers;
 using EvleVik.Models;
-using WELREVEL.Shared.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using EvleVik.Helpers.NuGet;
 using Xamarin.Essentials;
 
-namespace WELREVEL.Shared.Dto
+namespace SH.Shared.Dto
 {
     public class ShDeviceDto : INotifyPropertyChanged
     {

@@ -2,7 +2,7 @@ using Prism.Mvvm;
 using EvleVik.Converters;
 using System.ComponentModel;
 
-namespace WELREVEL.Shared.Dto
+namespace SH.Shared.Dto
 {
     public class ShNearbyDeviceDto : BindableBase
     {

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
 using EvleVik.Features.Settings.Models;
 using EvleVik.Features.Transit.Models;
-using EvleVik.Logging;
 using SH.Shared.Dto;
 using SH.Shared.Transit;
 

@@ -1,7 +1,6 @@
 using Xamarin.Essentials;
 using EvleVik.Helpers.Multilingual;
 using SH.Shared.Transit.ObtenexLightRail;
-using SH.Shared.Transit.LightRail;
 
 namespace EvleVik.Features.LightRail.Demo.ViewModels
 {

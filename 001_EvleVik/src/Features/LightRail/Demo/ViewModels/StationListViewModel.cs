@@ -5,7 +5,7 @@ using Prism.Navigation;
 using Prism.Services;
 using EvleVik.Features.LightRail.Demo.Services;
 using EvleVik.Helpers;
-using WELREVEL.Shared.Transit;
+using SH.Shared.Transit;
 
 namespace EvleVik.Features.LightRail.Demo.ViewModels
 {

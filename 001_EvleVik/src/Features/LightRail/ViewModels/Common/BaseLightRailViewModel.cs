@@ -4,7 +4,7 @@ using Prism.Services;
 using EvleVik.Features.LightRail.Services;
 using EvleVik.Helpers;
 using EvleVik.ViewModels.BaseViewModels;
-using WELREVEL.Shared.Transit.ObtenexLightRail;
+using SH.Shared.Transit.ObtenexLightRail;
 using System;
 using System.ComponentModel;
 using System.Linq;

@@ -4,7 +4,6 @@ using Prism.Services;
 using EvleVik.Extensions;
 using EvleVik.Models;
 using EvleVik.Models.Enums;
-using EvleVik.Services.Common.Settings;
 using EvleVik.ViewModels.BaseViewModels;
 using EvleVik.Resources;
 

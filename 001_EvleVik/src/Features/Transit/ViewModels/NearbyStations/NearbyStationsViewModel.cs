@@ -13,7 +13,6 @@ using EvleVik.Helpers.Multilingual;
 using EvleVik.Helpers.XfEssentials;
 using EvleVik.Resources;
 using EvleVik.Services.Common;
-using EvleVik.Services.Domain;
 using SH.Shared.Transit;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,4 +1,4 @@
-using WELREVEL.Shared.Transit.DriverConsole;
+using SH.Shared.Transit.DriverConsole;
 using Xamarin.Forms;
 using EvleVik.Features.Transit.ViewModels;
 

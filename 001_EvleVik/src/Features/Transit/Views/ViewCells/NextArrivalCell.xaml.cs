@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using EvleVik.Converters;
-using WELREVEL.Shared.Transit;
+using SH.Shared.Transit;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -8,7 +8,7 @@ using EvleVik.Controls;
 using EvleVik.Features.LightRail.Demo.ViewModels;
 using EvleVik.Helpers;
 using EvleVik.Helpers.XfEssentials;
-using WELREVEL.Shared.Transit;
+using SH.Shared.Transit;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 using Prism.Services;
 using EvleVik.Controls;
 using EvleVik.Features.LightRail.Demo.ViewModels;
-using WELREVEL.Shared.Transit;
+using SH.Shared.Transit;
 using Xamarin.Forms.Xaml;
 
 namespace EvleVik.Features.LightRail.Demo.Views.Common
