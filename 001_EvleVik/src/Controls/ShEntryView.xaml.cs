@@ -1,3 +1,4 @@
+using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -27,5 +28,58 @@ namespace EvleVik.Controls
             // reference.
             InitializeComponent();
         }
+    }
+
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public class ShEntryView : ContentView
+    {
+        /// <summary>
+        /// These getters only read. Values arrive through SetValue, bindings or XAML attributes,
+        /// which set the bindable properties directly.
+        /// </summary>
+        public virtual string Label => (string)GetValue(LabelProperty);
+        public virtual string Value => (string)GetValue(ValueProperty);
+        public virtual Keyboard Keyboard => (Keyboard)GetValue(KeyboardProperty);
+        public virtual int MaxLength => (int)GetValue(MaxLengthProperty);
+        public virtual bool IsReadOnly => (bool)GetValue(IsReadOnlyProperty);
+
+        public ShEntryView()
+        {
+        }
+
+        /// <summary>
+        /// Static initializers run in textual order, so this field must stay above the property
+        /// fields. If it were moved below them, it would still be null when they call
+        /// BindableProperty.Create.
+        /// </summary>
+        private static readonly Type DeclaringType = typeof(ShEntryView);
+        /// <summary>
+        /// The caption stays null until a screen sets it.
+        /// </summary>
+        public static readonly BindableProperty LabelProperty = BindableProperty.Create(nameof(Label),
+                                                                                             returnType: typeof(string),
+                                                                                             declaringType: DeclaringType,
+                                                                                             defaultValue: default(string));
+        /// <summary>
+        /// The default mode is TwoWay, so a screen's binding to Value writes entered text back to
+        /// its source without naming a mode.
+        /// </summary>
+        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value),
+                                                                                           returnType: typeof(string),
+                                                                                           declaringType: DeclaringType,
+                                                                                           defaultValue: default(string),
+                                                                                           defaultBindingMode: BindingMode.TwoWay);
+        public static readonly BindableProperty KeyboardProperty = BindableProperty.Create(nameof(Keyboard),
+                                                                                             returnType: typeof(Keyboard),
+                                                                                             declaringType: DeclaringType,
+                                                                                             defaultValue: Keyboard.Default);
+        public static readonly BindableProperty MaxLengthProperty = BindableProperty.Create(nameof(MaxLength),
+                                                                                              returnType: typeof(int),
+                                                                                              declaringType: DeclaringType,
+                                                                                              defaultValue: 32767);
+        public static readonly BindableProperty IsReadOnlyProperty = BindableProperty.Create(nameof(IsReadOnly),
+                                                                                               returnType: typeof(bool),
+                                                                                               declaringType: DeclaringType,
+                                                                                               defaultValue: false);
     }
 }

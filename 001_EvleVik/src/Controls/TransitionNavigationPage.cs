@@ -3,8 +3,7 @@ using Xamarin.Forms;
 namespace EvleVik.Controls
 {
     /// <summary>
-    /// Navigation page with a bindable TransitionType. The CLR property only has a getter, so the
-    /// value is set through TransitionTypeProperty.
+    /// Navigation page with a bindable TransitionType.
     /// </summary>
     public class TransitionNavigationPage : NavigationPage
     {
@@ -28,6 +27,7 @@ namespace EvleVik.Controls
         public virtual TransitionType TransitionType
         {
             get => (TransitionType) GetValue(TransitionTypeProperty);
+            set => SetValue(TransitionTypeProperty, value);
         }
     }
 }

@@ -15,23 +15,23 @@ namespace EvleVik.Converters
 
             // The int is cast to DeviceType unchecked; values with no matching member fall to
             // default and get the map marker.
-            switch ((Shared.Dto.ShDeviceDto.DeviceType)intValue)
+            switch ((SH.Shared.Dto.ShDeviceDto.DeviceType)intValue)
             {
                 // PelvoNo and Beacon share the ear icon.
-                case Shared.Dto.ShDeviceDto.DeviceType.PelvoNo:
-                case Shared.Dto.ShDeviceDto.DeviceType.Beacon:
+                case SH.Shared.Dto.ShDeviceDto.DeviceType.PelvoNo:
+                case SH.Shared.Dto.ShDeviceDto.DeviceType.Beacon:
                     return Helpers.FontAwesome.FAEar;
-                case Shared.Dto.ShDeviceDto.DeviceType.CallHear:
+                case SH.Shared.Dto.ShDeviceDto.DeviceType.CallHear:
                     return Helpers.FontAwesome.FAUnlock;
                 // Both station and bus devices share the bus icon.
-                case Shared.Dto.ShDeviceDto.DeviceType.PtrStation:
-                case Shared.Dto.ShDeviceDto.DeviceType.PtrBus:
+                case SH.Shared.Dto.ShDeviceDto.DeviceType.PtrStation:
+                case SH.Shared.Dto.ShDeviceDto.DeviceType.PtrBus:
                     return Helpers.FontAwesome.FABus;
-                case Shared.Dto.ShDeviceDto.DeviceType.TrafficLight:
+                case SH.Shared.Dto.ShDeviceDto.DeviceType.TrafficLight:
                     return Helpers.FontAwesome.FATrafficLight;
-                case Shared.Dto.ShDeviceDto.DeviceType.Region:
+                case SH.Shared.Dto.ShDeviceDto.DeviceType.Region:
                     return Helpers.FontAwesome.FAMapPin;
-                case Shared.Dto.ShDeviceDto.DeviceType.Unknown:
+                case SH.Shared.Dto.ShDeviceDto.DeviceType.Unknown:
                 default:
                     return Helpers.FontAwesome.FAMapMarkerAlt;
             }

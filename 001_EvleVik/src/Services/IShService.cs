@@ -18,9 +18,9 @@ namespace EvleVik.Services
 
         string PrivacyPolicyUrl { get; }
 
-        Task<AppMessage> GetAppMessage(ServiceReq serviceReq, CancellationToken cancellationToken);
+        Task<AppMessage> GetAppMessage(ServiceReq serviceReq, CancellationToken cancellationToken = default);
 
-        Task<Models.Dto.AppConfig> GetAppConfigAsync(CancellationToken cancellationToken);
+        Task<Models.Dto.AppConfig> GetAppConfigAsync(CancellationToken cancellationToken = default);
 
         void ClearCache();
 
@@ -31,7 +31,7 @@ namespace EvleVik.Services
         /// <summary>
         /// Takes a serviceReqGuid, so each lookup carries a request identifier.
         /// </summary>
-        Task<ShDeviceResolver> GetDevicesByIdentifierAsync(string identifier, Guid serviceReqGuid, CancellationToken cancellationToken);
+        Task<ShDeviceResolver> GetDevicesByIdentifierAsync(string identifier, Guid serviceReqGuid = default, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Unlike the other async lookups, this takes no CancellationToken.

@@ -1,6 +1,7 @@
 using Prism.Navigation;
 using Prism.Services;
 using EvleVik.Extensions;
+using EvleVik.Features.Home.Views;
 using EvleVik.Models;
 using EvleVik.Models.Enums;
 using EvleVik.ViewModels.BaseViewModels;

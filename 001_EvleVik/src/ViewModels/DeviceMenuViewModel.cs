@@ -12,6 +12,7 @@ using EvleVik.Extensions;
 using EvleVik.Helpers;
 using EvleVik.Helpers.XfEssentials;
 using EvleVik.Models;
+using EvleVik.Resources;
 using EvleVik.ViewModels.BaseViewModels;
 using SH.Shared;
 using Xamarin.Essentials;

@@ -124,7 +124,7 @@ namespace EvleVik.Views {
              ViewModel.DeviceDto.Pois[i].Azimuth.HasValue ) {
           // The azimuth is offset by the view model's ImageRotation so that points turn with the
           // dial. For example, an azimuth of 90 with a rotation of -30 is drawn at 60.
-          image.Rotation = ViewModel.DeviceDto.Pois[i].Azimuth.Value + ViewModel.ImageRotation;
+          image.Rotation = (double)ViewModel.DeviceDto.Pois[i].Azimuth.Value + ViewModel.ImageRotation;
           image.IsVisible = true;
         }
       }

@@ -45,7 +45,7 @@ namespace EvleVik.BLE.Devices
         private bool _isDisposed = false;
         private System.IDisposable _watchdogSubscription = null;
         private EvleVik.Helpers.DeviceTimer _watchdogTimer = null;
-        protected static Plugin.BluetoothLE.IScanner Scanner { get; } = ((Prism.PrismApplicationBase)Xamarin.Forms.Application.Current).Container.Resolve<Plugin.BluetoothLE.IScanner>();
+        protected static EvleVik.BLE.IScanner Scanner { get; } = ((Prism.PrismApplicationBase)Xamarin.Forms.Application.Current).Container.Resolve<EvleVik.BLE.IScanner>();
         private GpsMonitorData _gpsMonitorData = null;
         protected static IShService ShService { get; } = ((Prism.PrismApplicationBase)Xamarin.Forms.Application.Current).Container.Resolve<EvleVik.Services.IShService>();
         protected static IGpsMonitor GpsMonitor { get; } = new GpsMonitor();
@@ -143,7 +143,12 @@ namespace EvleVik.BLE.Devices
         /// Readonly and fixed string used to identify this device across platforms.
         /// Get from `Uuid`, use for cache and dictionary, shown to user, and to query remote server.
         /// </summary>
-        public virtual string Identifier => this.Uuid.ToString();
+        public virtual string Identifier
+        {
+            get => this.Uuid.ToString();
+            // Derived from Uuid here; devices that carry their own identifier override both accessors.
+            set { }
+        }
         /// <summary>
         /// Signal's strength: -100~0 (0 is strongest).
         /// </summary>
@@ -242,7 +247,7 @@ namespace EvleVik.BLE.Devices
         /// <summary>
         /// Client's device last seen time.
         /// </summary>
-        public virtual DateTime? LastSeen => this._lastSeen;
+        public virtual DateTime? LastSeen { get => this._lastSeen; set => this._lastSeen = value; }
         /// <summary>
         /// GpsMonitorData associated with this device.
         /// </summary>

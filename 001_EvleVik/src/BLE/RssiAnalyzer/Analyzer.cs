@@ -65,11 +65,11 @@ namespace EvleVik.BLE.RssiAnalyzer
             var rssiSamples = Samples.TakeLast(_config.SmoothingWindow).Select(s => s.Rssi);
             switch (_config.SmoothingFilter)
             {
-                case Shared.SmoothingFilter.MedianFilter:
+                case SH.Shared.SmoothingFilter.MedianFilter:
                     rssiSample.Filtered = (int)Math.Round(Median(rssiSamples));
                     break;
 
-                case Shared.SmoothingFilter.ModeFilter:
+                case SH.Shared.SmoothingFilter.ModeFilter:
                     rssiSample.Filtered = Mode(rssiSamples);
                     break;
 

@@ -67,15 +67,12 @@ OnPropertyChanged();
 }
 
 
-/// <summary>
-/// MedianRssi, ModeRssi and Others have no setter here, so they stay null unless set through the
-/// backing fields.
-/// </summary>
 private int? _medianRssi;
 
 public virtual int? MedianRssi
 {
 get => _medianRssi;
+set => _medianRssi = value;
 }
 
 private int? _modeRssi;
@@ -83,6 +80,7 @@ private int? _modeRssi;
 public virtual int? ModeRssi
 {
 get => _modeRssi;
+set => _modeRssi = value;
 }
 private string _comment;
 
@@ -102,6 +100,7 @@ private List<RssiCaptureDto> _others;
 public virtual List<RssiCaptureDto> Others
 {
 get => _others;
+set => _others = value;
 }
 
 /// <summary>

@@ -175,7 +175,7 @@ namespace EvleVik.ViewModels.BaseViewModels
         }
 
 #pragma warning disable IDE1006 // Naming Styles
-        public virtual async void GoBack(INavigationParameters parameters)
+        public virtual async void GoBack(INavigationParameters parameters = null)
         {
             await NavigationService.GoBackAsync(parameters);
         }
@@ -257,7 +257,7 @@ namespace EvleVik.ViewModels.BaseViewModels
 
         public virtual Task<string> DisplayPromptAsync(
             string title,
-            string message,
+            string message = null,
             string accept = "OK",
             string cancel = "Cancel",
             string placeholder = null,

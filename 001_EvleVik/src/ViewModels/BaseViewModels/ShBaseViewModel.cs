@@ -161,7 +161,7 @@ namespace EvleVik.ViewModels.BaseViewModels
             DoVibrate();
         }
 
-        protected virtual void HandleLongTaskException(Exception exception, bool trackError)
+        protected virtual void HandleLongTaskException(Exception exception, bool trackError = true)
         {
             if (exception is TaskCanceledException)
             {

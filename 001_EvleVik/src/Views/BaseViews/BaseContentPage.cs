@@ -24,6 +24,7 @@ namespace EvleVik.Views.BaseViews
         public virtual string HeaderText
         {
             get => (string) GetValue(HeaderTextProperty);
+            set => SetValue(HeaderTextProperty, value);
         }
 
         public static readonly BindableProperty NavigationFAIconProperty =
@@ -32,6 +33,7 @@ namespace EvleVik.Views.BaseViews
         public virtual string NavigationFAIcon
         {
             get => (string)GetValue(NavigationFAIconProperty);
+            set => SetValue(NavigationFAIconProperty, value);
         }
 
         public static readonly BindableProperty ToolsFAIconProperty =
@@ -40,6 +42,7 @@ namespace EvleVik.Views.BaseViews
         public virtual string ToolsFAIcon
         {
             get => (string)GetValue(ToolsFAIconProperty);
+            set => SetValue(ToolsFAIconProperty, value);
         }
 
         public static readonly BindableProperty NavigationHelpTextProperty =
@@ -48,6 +51,7 @@ namespace EvleVik.Views.BaseViews
         public virtual string NavigationHelpText
         {
             get => (string)GetValue(NavigationHelpTextProperty);
+            set => SetValue(NavigationHelpTextProperty, value);
         }
 
         public static readonly BindableProperty ToolsHelpTextProperty =
@@ -56,9 +60,16 @@ namespace EvleVik.Views.BaseViews
         public virtual string ToolsHelpText
         {
             get => (string)GetValue(ToolsHelpTextProperty);
+            set => SetValue(ToolsHelpTextProperty, value);
         }
 
         #endregion //Properties
+
+        public BaseContentPage()
+        {
+            _navigationToolbarItem = AddToolbarItem(nameof(NavigationHelpText), nameof(BaseViewModel.NavigationCommand), nameof(NavigationFAIcon));
+            _toolsToolbarItem = AddToolbarItem(nameof(ToolsHelpText), nameof(BaseViewModel.ToolsCommand), nameof(ToolsFAIcon));
+        }
 
         #region Methods
 
@@ -130,6 +141,8 @@ namespace EvleVik.Views.BaseViews
             get => (T)BindingContext;
         }
 
+        public virtual BaseViewModel BindingViewModel => ViewModel;
+
         #endregion //BaseContentPage
 
         /// <summary>
@@ -140,6 +153,12 @@ namespace EvleVik.Views.BaseViews
         {
             base.OnBindingContextChanged();
             OnPropertyChanged(nameof(ViewModel));
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            ViewModel?.OnViewAppearing();
         }
 
         protected override void OnDisappearing()

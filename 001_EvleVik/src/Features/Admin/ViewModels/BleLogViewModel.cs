@@ -80,7 +80,7 @@ namespace EvleVik.Features.Admin.ViewModels
                 {
                     Subject = $"EvleVik Log - {DateTime.Now}",
                     To = recipients,
-                    Body = InformationViewModel.SupportEmailBody()
+                    Body = InformationViewModel.SupportEmailBody(4)
                 };
 
                 // Attaches the log file from disk, not the in-memory list, so entries removed with

@@ -2,7 +2,6 @@ using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms.Xaml;
 
 namespace EvleVik.Features.Admin.Views {
-    [XamlFilePath("Features\\Admin\\Views\\BleLogPopup.xaml")]
     public partial class BleLogPopup : PopupPage {
         /// <summary>
         /// The view model is attached by Prism's ViewModelLocator in the XAML, not here.

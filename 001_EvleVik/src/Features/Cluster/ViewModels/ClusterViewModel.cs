@@ -53,7 +53,7 @@ namespace EvleVik.Features.Cluster.ViewModels
         public virtual ObservableCollection<ClusterMember> Items
         {
             get => _items;
-            private set => _items = value;
+            private set => SetProperty(ref _items, value);
         }
 
         public virtual string AccessibilityName => string.Empty;
@@ -78,7 +78,7 @@ namespace EvleVik.Features.Cluster.ViewModels
             base.AutoInitialize(parameters);
             // This fills ClusterDtoParameter from the navigation parameters, so everything below
             // reads the value that was passed in.
-            AutoInitialize(parameters, nameof(ClusterDtoParameter));
+            AutoInitialize<ShDeviceDto>(parameters, nameof(ClusterDtoParameter));
 
             if (!(ClusterDtoParameter is null))
             {

@@ -110,6 +110,7 @@ namespace EvleVik.Features.Favorites.Models
     public virtual double? DistanceToLocation
     {
       get { return _DistanceToLocation; }
+      set { _DistanceToLocation = value; }
     }
     double? _DistanceToLocation = null;
 
@@ -117,6 +118,7 @@ namespace EvleVik.Features.Favorites.Models
     public virtual TimeSpan? TimeToLocation
     {
       get { return _TimeToLocation; }
+      set { _TimeToLocation = value; }
     }
     TimeSpan? _TimeToLocation = null;
 

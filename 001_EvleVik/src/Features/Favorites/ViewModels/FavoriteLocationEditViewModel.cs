@@ -114,13 +114,13 @@ namespace EvleVik.Features.Favorites.ViewModels
 					// The usage log is written only for new entries, after the insert, so renames
 					// are never logged.
 					LiteDbHelper.Insert(FavoriteLocation);
-                    HttpLogger.Log(new Shared.Dto.ServiceLogDto
+                    HttpLogger.Log(new SH.Shared.Dto.ServiceLogDto
                     {
                         ServiceReqId = App.AppServiceReq.Id,
                         ServiceReqGuid = App.AppServiceReq.Guid,
                         EventId = "AddFavoriteLocation",
                         EventData = $"[{FavoriteLocation.Name}]:{FavoriteLocation.Address}",
-                        EventTimeSpan = Shared.Dto.ServiceLogDto.FormattedElapsedTime(App.AppStartupTime),
+                        EventTimeSpan = SH.Shared.Dto.ServiceLogDto.FormattedElapsedTime(App.AppStartupTime),
                         Result = 1
                     });
                     }

@@ -152,7 +152,7 @@ namespace EvleVik.Features.Home.Helpers
                     MessagingCenter.Send((object)this, XfMessages.TrafficLightCommandSent, command.BleDevice.Identifier);
                 }
 
-                _viewModel.SendCommandToBle(command);
+                _viewModel.SendCommandToBle(command, false);
             }
         }
     }

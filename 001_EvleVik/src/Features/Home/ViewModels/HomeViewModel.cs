@@ -345,7 +345,7 @@ namespace EvleVik.Features.Home.ViewModels
 
                 var audioResource =
                     ShDevice.Current.DeviceDto
-                        ?.FindAudioResourceByIndex(index, Helpers.Multilingual.XfLanguage.CurrentLangNameEnglish());
+                        ?.FindAudioResourceByIndex(index, EvleVik.Helpers.Multilingual.XfLanguage.CurrentLangNameEnglish());
                 if (audioResource != null &&
                     !audioResource.IsEmpty())
                 {
@@ -397,7 +397,7 @@ namespace EvleVik.Features.Home.ViewModels
                 // PelvoNo handles internally the sending of button commands
                 if (ShDevice.Current.BleDevice is PelvoNo pelvoNo)
                 {
-                    SendButtonCommandToPelvoNo(pelvoNo, playAudio, btn);
+                    SendButtonCommandToPelvoNo(pelvoNo, playAudio, btn, false);
                     return;
                 }
 

@@ -10,6 +10,6 @@ namespace EvleVik.Features.LightRail.Services
         /// <summary>
         /// Takes a CancellationToken so callers can abandon the route request.
         /// </summary>
-        Task<List<ObtenexRouteDto>> GetRoutesAsync(CancellationToken cancellationToken);
+        Task<List<ObtenexRouteDto>> GetRoutesAsync(CancellationToken cancellationToken = default);
     }
 }

@@ -73,7 +73,7 @@ namespace EvleVik.Features.LightRail.ViewModels
             base.AutoInitialize(parameters);
             // Fills Sh300Parameter from the navigation parameters under its own name; the
             // subscription below only happens if that produced a live device.
-            base.AutoInitialize(parameters, nameof(Sh300Parameter));
+            base.AutoInitialize<Sh300>(parameters, nameof(Sh300Parameter), value => _sh300 = value);
 
             if (Sh300Parameter != null)
             {
@@ -134,7 +134,7 @@ namespace EvleVik.Features.LightRail.ViewModels
                 actionSheetButtons.Add(actionSheetButton);
             }
 
-            actionSheetButtons.Add(ActionSheetButton.CreateCancelButton(nameof(Resources.Close),
+            actionSheetButtons.Add(ActionSheetButton.CreateCancelButton("Close",
                                                                         delegate { return; }));
 
             await DisplayActionSheetAsync("SH300 - Tools", actionSheetButtons.ToArray());

@@ -192,7 +192,7 @@ namespace EvleVik.Features.Maps.ViewModels
             try
             {
                 // A locally owned token is passed in, and it is disposed when the method ends.
-                var location = await GeoLocatorHelper.GetLocationAsync(cancellationToken: cancellationTokenSource.Token);
+                var location = await GeoLocatorHelper.GetLocationAsync(default, cancellationTokenSource.Token);
                 if (location != null)
                 {
                     CurrentLocation = new FavoriteLocation
@@ -206,7 +206,7 @@ namespace EvleVik.Features.Maps.ViewModels
             }
             catch (Exception e)
             {
-                Log.Error(e.Message);
+                Shiny.Logging.Log.Error(e.Message);
             }
         }
 
@@ -285,7 +285,7 @@ namespace EvleVik.Features.Maps.ViewModels
             }
             catch (Exception e)
             {
-                HandleLongTaskException(e, isShow: true);
+                HandleLongTaskException(e, true);
             }
         }
 

@@ -171,7 +171,7 @@ namespace EvleVik.Features.Maps.ViewModels
                 var location = Destination 
                     ?? await GetLastKnownLocationAsync();
                 
-                OpenMap(null, location);
+                OpenMap(null, location, true);
             });
 
             // The handler is removed in Destroy so the device collection stops holding this view

@@ -13,6 +13,8 @@ using EvleVik.BLE.Utils;
 using EvleVik.Controls;
 using EvleVik.Extensions;
 using EvleVik.Features.NearDevices.Views;
+using EvleVik.Features.LightRail.Views;
+using EvleVik.Views.PasswordViews;
 using EvleVik.Features.Technician.ViewModels;
 using EvleVik.Features.Technician.Views;
 using EvleVik.Helpers;
@@ -216,7 +218,7 @@ namespace EvleVik.Features.NearDevices.ViewModels
 
                 // Conversion always goes through the confirmation overload, so nothing is sent
                 // unless the user accepts the "Convert?" alert.
-                var bleCommand = new BasedOnCH.ChangeDeviceType(trafficLight, BleDeviceType.CallHear);
+                var bleCommand = new EvleVik.BLE.Commands.BasedOnCH.ChangeDeviceType(trafficLight, BleDeviceType.CallHear);
 
                 ExecuteBleCommand(bleCommand, message, title, acceptButton, cancelButton);
             });
@@ -302,7 +304,7 @@ namespace EvleVik.Features.NearDevices.ViewModels
                 const string acceptButton = "Yes";
                 const string cancelButton = "No";
 
-                var bleCommand = new BasedOnCH.ChangeDeviceType(callHear, BleDeviceType.TrafficLight);
+                var bleCommand = new EvleVik.BLE.Commands.BasedOnCH.ChangeDeviceType(callHear, BleDeviceType.TrafficLight);
 
                 ExecuteBleCommand(bleCommand, message, title, acceptButton, cancelButton);
             });

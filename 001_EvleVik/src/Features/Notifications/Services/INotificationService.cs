@@ -8,9 +8,9 @@ namespace EvleVik.Features.Notifications.Services
 {
     public interface INotificationService
     {
-        Task<List<NotificationDto>> GetNotifications(CancellationToken cancellationToken);
+        Task<List<NotificationDto>> GetNotifications(CancellationToken cancellationToken = default);
 
-        Task LogNotification(int notificationId, CancellationToken cancellationToken);
+        Task LogNotification(int notificationId, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Returns Shiny's AccessState, so callers can check whether permission was granted.
@@ -20,8 +20,8 @@ namespace EvleVik.Features.Notifications.Services
         /// <summary>
         /// days is an int count; the token lets callers cancel the clearing.
         /// </summary>
-        Task ClearNotificationsLog(int days, CancellationToken cancellationToken);
+        Task ClearNotificationsLog(int days, CancellationToken cancellationToken = default);
 
-        Task RunNotificationJob(CancellationToken cancellationToken);
+        Task RunNotificationJob(CancellationToken cancellationToken = default);
     }
 }

@@ -25,7 +25,7 @@ namespace EvleVik.Features.Notifications.Services
             using var requestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
             
             try {
-                var location = await XfEssentials.GeoLocatorHelper.GetLastKnownLocationAsync();
+                var location = await EvleVik.Helpers.XfEssentials.GeoLocatorHelper.GetLastKnownLocationAsync();
                 if(location != null) {
                     // The invariant culture keeps the decimal point as "." whatever the device
                     // locale, so the server can parse it.

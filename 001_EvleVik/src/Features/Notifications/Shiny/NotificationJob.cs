@@ -35,7 +35,7 @@ namespace EvleVik.Features.Notifications.Shiny
                 // most once until registered again.
                 await manager.Cancel(jobInfo.Identifier);
 
-                if (Settings.Instance.AllowPushNotification)
+                if (Settings.Models.Settings.Instance.AllowPushNotification)
                 {
                     var items = await _notificationService.GetNotifications(cancelToken);
 

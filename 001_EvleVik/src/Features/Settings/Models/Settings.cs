@@ -306,7 +306,7 @@ public class Settings : BindableBase
     /// Has no setter; Json.NET fills the existing list when loading. Changes to its contents raise
     /// no notification and are stored only on the next SetToPreferences.
     /// </summary>
-    public virtual System.Collections.Generic.List<string> TransitFavorites { get; } = new();
+    public virtual System.Collections.Generic.List<string> TransitFavorites { get; set; } = new();
 
     private bool _useBarrel = true;
 

@@ -152,10 +152,10 @@ namespace EvleVik.Features.Settings.ViewModels
             // Picking the language already in use does nothing and shows no prompt.
             if (!LocaleService.CurrentCultureInfo.Name.Equals(language.CultureName) && await PageDialogService.DisplayAlertAsync("Change to " + language.NativeLanguage, "Would you like to change PELVONO language to " + language.Language + "?", "Yes", "No"))
             {
-                Settings.Instance.CultureInfoName = language.CultureName;
+                Settings.CultureInfoName = language.CultureName;
                 // The culture is persisted before the message is sent, so listeners that reload
                 // preferences see the new value.
-                Settings.Instance.SetToPreferences();
+                Settings.SetToPreferences();
                 MessagingCenter.Send<object, string>(this, "AppCultureChanged", language.CultureName);
 
                 RaisePropertyChanged(nameof(CurrentLanguage));

@@ -14,33 +14,33 @@ namespace EvleVik.Features.Technician.Services
     /// </summary>
     public interface ITechnicianService
     {
-        Task<ShDeviceDto> SingleOrDefaultDeviceByIdentifierAsync(TechnicianSession session, string identifier, CancellationToken cancellationToken);
+        Task<ShDeviceDto> SingleOrDefaultDeviceByIdentifierAsync(TechnicianSession session, string identifier, CancellationToken cancellationToken = default);
         
-        Task InsertDeviceAsync(TechnicianSession session, List<KeyValuePair<string, string>> nameValueCollection, CancellationToken cancellationToken);
+        Task InsertDeviceAsync(TechnicianSession session, List<KeyValuePair<string, string>> nameValueCollection, CancellationToken cancellationToken = default);
         
         /// <summary>
         /// Patch and delete calls address an existing record by its int id.
         /// </summary>
-        Task PatchDeviceAsync(TechnicianSession session, int id, List<KeyValuePair<string, string>> nameValueCollection, CancellationToken cancellationToken);
+        Task PatchDeviceAsync(TechnicianSession session, int id, List<KeyValuePair<string, string>> nameValueCollection, CancellationToken cancellationToken = default);
         
-        Task SetDeviceProximityParamsAsync(TechnicianSession session, int id, List<KeyValuePair<string, string>> nameValueCollection, CancellationToken cancellationToken);
+        Task SetDeviceProximityParamsAsync(TechnicianSession session, int id, List<KeyValuePair<string, string>> nameValueCollection, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// The data variants also take a Stream and a file name for the upload.
         /// </summary>
-        Task InsertDeviceDataAsync(TechnicianSession session, List<KeyValuePair<string, string>> nameValueCollection, Stream stream, string fileName, CancellationToken cancellationToken);
+        Task InsertDeviceDataAsync(TechnicianSession session, List<KeyValuePair<string, string>> nameValueCollection, Stream stream, string fileName, CancellationToken cancellationToken = default);
         
-        Task PatchDeviceDataAsync(TechnicianSession session, int id, List<KeyValuePair<string, string>> nameValueCollection, Stream stream, string fileName, CancellationToken cancellationToken);
+        Task PatchDeviceDataAsync(TechnicianSession session, int id, List<KeyValuePair<string, string>> nameValueCollection, Stream stream, string fileName, CancellationToken cancellationToken = default);
 
-        Task DeleteDeviceDataAsync(TechnicianSession session, int id, CancellationToken cancellationToken);
+        Task DeleteDeviceDataAsync(TechnicianSession session, int id, CancellationToken cancellationToken = default);
 
-        Task InsertPoiAsync(TechnicianSession session, List<KeyValuePair<string, string>> nameValueCollection, CancellationToken cancellationToken);
+        Task InsertPoiAsync(TechnicianSession session, List<KeyValuePair<string, string>> nameValueCollection, CancellationToken cancellationToken = default);
 
-        Task DeletePoiAsync(TechnicianSession session, int id, CancellationToken cancellationToken);
+        Task DeletePoiAsync(TechnicianSession session, int id, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Captures are sent as one list per call.
         /// </summary>
-        Task LogRssiCapturesAsync(TechnicianSession session, List<RssiCaptureDto> captures, CancellationToken cancellationToken);
+        Task LogRssiCapturesAsync(TechnicianSession session, List<RssiCaptureDto> captures, CancellationToken cancellationToken = default);
     }
 }

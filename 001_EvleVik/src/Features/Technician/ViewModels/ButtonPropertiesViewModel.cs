@@ -241,8 +241,8 @@ namespace EvleVik.Features.Technician.ViewModels
                     new KeyValuePair<string, string>(nameof(DeviceDataDto.ShortDescription), DeviceDataDto.ShortDescription),
                     new KeyValuePair<string, string>(nameof(DeviceDataDto.LongDescription), DeviceDataDto.LongDescription),
                     new KeyValuePair<string, string>(nameof(DeviceDataDto.Phone), DeviceDataDto.Phone),
-                    new KeyValuePair<string, string>(nameof(DeviceDataDto.DdaMessage), AudioViewModel.TextToSpeech),
-                    new KeyValuePair<string, string>(nameof(DeviceDataDto.LangNameEnglish), AudioViewModel.Language),
+                    new KeyValuePair<string, string>(nameof(ShDeviceDataAudioDto.DdaMessage), AudioViewModel.TextToSpeech),
+                    new KeyValuePair<string, string>(nameof(ShDeviceDataAudioDto.LangNameEnglish), AudioViewModel.Language),
                 }; 
                 // An Id of 0 marks a record not yet on the server, so it is inserted; otherwise
                 // the existing record is patched by Id.

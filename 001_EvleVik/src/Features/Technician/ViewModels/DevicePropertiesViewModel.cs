@@ -351,7 +351,7 @@ public class DevicePropertiesViewModel : TechnicianBaseViewModel
             ToastService.ShortAlert("Using the best GPS accuracy." + Environment.NewLine +
                              "Please be patient.", false);
 
-            var location = await Helpers.XfEssentials.GeoLocatorHelper.GetLocationAsync(GeolocationAccuracy.Best, cts.Token);
+            var location = await EvleVik.Helpers.XfEssentials.GeoLocatorHelper.GetLocationAsync(GeolocationAccuracy.Best, cts.Token);
 
             // A null result leaves the existing coordinates untouched rather than clearing them.
             if (location != null)

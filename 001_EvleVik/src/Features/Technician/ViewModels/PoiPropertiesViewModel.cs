@@ -157,7 +157,7 @@ namespace EvleVik.Features.Technician.ViewModels
                     {nameof(DeviceIdentifierParameter), DeviceIdentifierParameter},
                     {nameof(BleDeviceTypeParameter), BleDeviceTypeParameter},
                     {nameof(CommandIdParameter), CommandId.Poi},
-                    {nameof(TechnicianMode), true},
+                    {"TechnicianMode", true},
                     {nameof(DeviceDto), DeviceDto}
                 };
                 // The "../../" prefix pops two pages off the stack before pushing CompassPage, so

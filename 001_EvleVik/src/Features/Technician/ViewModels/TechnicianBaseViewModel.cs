@@ -61,7 +61,7 @@ namespace EvleVik.Features.Technician.ViewModels
             {
                 try
                 {
-                    OpenPhoneDialer(phoneNumber);
+                    OpenPhoneDialer(phoneNumber, true);
                 }
                 catch (Exception ex)
                 {

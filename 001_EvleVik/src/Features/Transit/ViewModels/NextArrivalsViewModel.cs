@@ -191,7 +191,7 @@ namespace EvleVik.Features.Transit.ViewModels
       RefreshCommand = new DelegateCommand(async () => await RefreshAsync(Initiator.User))
         .ObservesCanExecute(() => IsNotBusy);
       UpdateFavoritesCommand = new DelegateCommand(ExecuteUpdateFavoritesCommand);
-      OpenMapCommand = new DelegateCommand(() => OpenMap(GtfsStopParameter.StopName, new Location(GtfsStopParameter.Latitude, GtfsStopParameter.Longitude), openExternalMapIfInProduction: true));
+      OpenMapCommand = new DelegateCommand(() => OpenMap(GtfsStopParameter.StopName, new Location(GtfsStopParameter.Latitude, GtfsStopParameter.Longitude), true));
       // The command is null when booking is unavailable. Bindings then get no command at all,
       // rather than a disabled one.
       BusBookingCommand = IsBusBookingAvailable ? new DelegateCommand<NextArrivalDto>(ExecuteBusBookingCommand) : null;
@@ -404,7 +404,7 @@ namespace EvleVik.Features.Transit.ViewModels
       catch (Exception ex)
       {
         exception = ex;
-        HandleLongTaskException(ex, includeTrace: false);
+        HandleLongTaskException(ex, false);
       }
       finally
       {

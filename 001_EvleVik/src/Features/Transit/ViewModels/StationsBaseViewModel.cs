@@ -23,7 +23,11 @@ namespace EvleVik.Features.Transit.ViewModels
         string _emptyMessage = string.Empty;
         ICollection<GtfsNearbyStopDto> _stopCollection;
 
-        public virtual ICollection<GtfsNearbyStopDto> StopCollection => _stopCollection;
+        public virtual ICollection<GtfsNearbyStopDto> StopCollection
+        {
+            get => _stopCollection;
+            set => SetProperty(ref _stopCollection, value);
+        }
 
         public virtual string EmptyMessage
         {

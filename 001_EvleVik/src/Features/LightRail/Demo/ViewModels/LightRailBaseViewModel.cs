@@ -70,7 +70,7 @@ namespace EvleVik.Features.LightRail.Demo.ViewModels
 			}
 		}
 
-		protected virtual void SendBeepingCommand(bool showToast)
+		protected virtual void SendBeepingCommand(bool showToast = true)
 		{
 			VibrationHelper.TryVibrate();
 

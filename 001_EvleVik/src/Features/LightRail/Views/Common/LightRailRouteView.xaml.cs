@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace EvleVik.Features.LightRail.Views.Common {
-   [XamlFilePath("Features\\LightRail\\Views\\Common\\LightRailRouteView.xaml")]
    [XamlCompilation(XamlCompilationOptions.Compile)]  
    public partial class LightRailRouteView : ContentView {
       private static readonly System.Type DeclaringType = typeof(LightRailRouteView);

@@ -8,7 +8,7 @@ namespace EvleVik.Features.Transit.Views.Common
     /// Toolbar page for transit screens; adds a bus booking button only when the view model offers
     /// bus booking.
     /// </summary>
-    public class TransitBaseContentPage<T> : Views.BaseViews.BaseContentPage<T> where T : TransitBaseViewModel
+    public class TransitBaseContentPage<T> : EvleVik.Views.BaseViews.BaseContentPage<T> where T : TransitBaseViewModel
     {
         public TransitBaseContentPage()
         {

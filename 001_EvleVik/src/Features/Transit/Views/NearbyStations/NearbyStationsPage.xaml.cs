@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace EvleVik.Features.Transit.Views.NearbyStations
 {
-    [XamlFilePath("Features\\Transit\\Views\\NearbyStations\\NearbyStationsPage.xaml")]
     public partial class NearbyStationsPage : TransitBaseContentPage<NearbyStationsViewModel>
     {
         /// <summary>
