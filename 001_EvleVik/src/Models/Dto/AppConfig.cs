@@ -30,8 +30,8 @@ namespace EvleVik.Models.Dto
         /// </summary>
         private static readonly Lazy<AppConfig> Lazy = new Lazy<AppConfig>(GetFromPreferences);
 
-        private readonly List<Tuple<string, string>> _appAdmins = new List<Tuple<string, string>>();           
-        private readonly List<string> _betaTesters = new List<string>();
+        private List<Tuple<string, string>> _appAdmins = new List<Tuple<string, string>>();           
+        private List<string> _betaTesters = new List<string>();
         private readonly List<string> _gpsMonitoredDevices = new List<string>();
 
         private DateTime? _dateTime;
@@ -44,19 +44,19 @@ namespace EvleVik.Models.Dto
         public virtual DateTime? DateTime
         {
             get => _dateTime;
-            
+            set => _dateTime = value;
         }
 
         public virtual List<Tuple<string, string>> AppAdmins
         {
             get => _appAdmins;
-            
+            set => _appAdmins = value;
         }
 
         public virtual List<string> BetaTesters
         {
             get => _betaTesters;
-            
+            set => _betaTesters = value;
         }
 
         

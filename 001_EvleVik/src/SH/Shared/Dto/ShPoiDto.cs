@@ -15,8 +15,8 @@ namespace SH.Shared.Dto
 		public virtual int Id => PoiId;
 		public virtual int PoiId { get; set; }
 		public virtual int DeviceId { get; set; }
-		public virtual decimal? Azimuth { get; }
-		public virtual decimal? Distance { get; }
+		public virtual decimal? Azimuth { get; set; }
+		public virtual decimal? Distance { get; set; }
 		public virtual ShDeviceDto Poi { get; set; }
 	}
 }

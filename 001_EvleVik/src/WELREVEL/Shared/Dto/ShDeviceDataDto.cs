@@ -18,7 +18,7 @@ namespace SH.Shared.Dto
 
         public virtual int DevdDeviceId { get; set; }
 
-        public virtual int? ButtonId { get; protected set; }
+        public virtual int? ButtonId { get; set; }
 
         public virtual string ShortDescription { get; set; } = string.Empty;
 

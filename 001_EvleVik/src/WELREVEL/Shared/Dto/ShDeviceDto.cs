@@ -39,14 +39,14 @@ namespace SH.Shared.Dto
         public virtual string AppIosQueryScheme { get; set; }
         public virtual string AppAppleStoreUrl { get; set; }
 
-        public virtual double? DevLocationLatitude { get; protected set; }
-        public virtual double? DevLocationLongitude { get; protected set; }
+        public virtual double? DevLocationLatitude { get; set; }
+        public virtual double? DevLocationLongitude { get; set; }
 
         public virtual uint NumOfDescendants { get; set; }
 
         public virtual string DevAddressNotes { get; set; }
 
-        public virtual int? DevUsage { get; protected set; }
+        public virtual int? DevUsage { get; set; }
         public virtual string DevUsageParam { get; set; }
         public virtual string DevUsageParam1 { get; set; }
 
@@ -54,9 +54,9 @@ namespace SH.Shared.Dto
 
         public virtual bool DevGpsMonitoring { get; set; }
 
-        public virtual int? DevGpsActivationRadius { get; protected set; }
-        public virtual int? DevBleCalibration { get; protected set; }
-        public virtual int? DevBleIgnored { get; protected set; }
+        public virtual int? DevGpsActivationRadius { get; set; }
+        public virtual int? DevBleCalibration { get; set; }
+        public virtual int? DevBleIgnored { get; set; }
 
         public virtual int DevCaching { get; set; }
 
@@ -65,8 +65,8 @@ namespace SH.Shared.Dto
         private readonly ObservableCollection<ShPoiDto> _pois = new ObservableCollection<ShPoiDto>();
         private readonly ObservableCollection<ShClusterMasterDto> _clusterMemberOf = new ObservableCollection<ShClusterMasterDto>();
         /// <summary>
-        /// Never assigned in this class, so ClusterMembers stays null unless a subclass or
-        /// serializer sets the field; the null checks below rely on that.
+        /// Set by the device lookup for cluster masters; stays null for other devices, which the
+        /// null checks below rely on.
         /// </summary>
         private IEnumerable<ShDeviceDto> _clusterMembers;
 
@@ -77,7 +77,11 @@ namespace SH.Shared.Dto
 
         public virtual ObservableCollection<ShClusterMasterDto> ClusterMemberOf => _clusterMemberOf;
 
-        public virtual IEnumerable<ShDeviceDto> ClusterMembers => _clusterMembers;
+        public virtual IEnumerable<ShDeviceDto> ClusterMembers
+        {
+            get => _clusterMembers;
+            set => _clusterMembers = value;
+        }
 
         /// <summary>
         /// A null or empty member list means the device is not a master.
