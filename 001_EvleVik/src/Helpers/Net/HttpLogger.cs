@@ -22,15 +22,15 @@ namespace EvleVik.Helpers.Net
             var baseUrl = HttpService.BaseRestUrl + "/logger";
 
             _eventLogger = new LoggerConfiguration()
-                .WriteTo.Http(baseUrl + "/log-events", httpClient: httpClient)
+                .WriteTo.Http(baseUrl + "/log-events", queueLimitBytes: null, httpClient: httpClient)
                 .CreateLogger();
 
             _requestLogger = new LoggerConfiguration()
-                .WriteTo.Http(baseUrl + "/log-requests", httpClient: httpClient)
+                .WriteTo.Http(baseUrl + "/log-requests", queueLimitBytes: null, httpClient: httpClient)
                 .CreateLogger();
 
             _kontaktBatteryLevelLogger = new LoggerConfiguration()
-                .WriteTo.Http(baseUrl + "/log-kontakt-battery-levels", httpClient: httpClient)
+                .WriteTo.Http(baseUrl + "/log-kontakt-battery-levels", queueLimitBytes: null, httpClient: httpClient)
                 .CreateLogger();
         }
 

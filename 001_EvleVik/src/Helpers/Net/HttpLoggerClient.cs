@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.Extensions.Configuration;
@@ -36,9 +39,10 @@ namespace EvleVik.Helpers.Net
         public virtual void Configure(IConfiguration configuration)
         { }
 
-        public virtual Task<HttpResponseMessage> PostAsync(string requestUri, HttpContent content)
+        public virtual Task<HttpResponseMessage> PostAsync(string requestUri, Stream contentStream, CancellationToken cancellationToken)
         {
-            return _httpClient.PostAsync(requestUri, content);
+            var content = new StreamContent(contentStream) { Headers = { ContentType = new MediaTypeHeaderValue("application/json") } };
+            return _httpClient.PostAsync(requestUri, content, cancellationToken);
         }
         public virtual void Dispose()
         {

@@ -11,7 +11,6 @@ using SH.Shared.Dto;
 using SH.Shared.Dto.Enums;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using PageConstants = EvleVik.Constants.PageConstants;
 
 namespace EvleVik.Features.Technician.ViewModels
 {
