@@ -19,8 +19,8 @@ namespace EvleVik.Converters
         }
 
         /// <summary>
-        /// Parsed text always comes back as a decimal?, for example "42" gives 42m. Empty, null or
-        /// unparsable text gives null.
+        /// Parsed text comes back as a decimal? for a decimal? target, else as an int?, for example
+        /// "42" gives 42. Empty, null or unparsable text gives null.
         /// </summary>
         public virtual object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -31,7 +31,7 @@ namespace EvleVik.Converters
             {
                 result = (targetType == typeof(decimal?))
                              ? new decimal?(intResult)
-                             : new decimal?(intResult);
+                             : new int?(intResult);
             }
 
             return result;

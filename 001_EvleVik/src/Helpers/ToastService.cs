@@ -1,4 +1,3 @@
-using System;
 using Xamarin.Forms;
 
 namespace EvleVik.Helpers
@@ -9,9 +8,10 @@ namespace EvleVik.Helpers
     /// </summary>
     public static class ToastService
     {
-        private static readonly Lazy<IToast> Lazy = new Lazy<IToast>(() => DependencyService.Get<IToast>());
-
-        public static IToast Toast => Lazy.Value;
+        /// <summary>
+        /// Looked up on each use, so toasts work once the platform has registered its IToast.
+        /// </summary>
+        public static IToast Toast => DependencyService.Get<IToast>();
 
         public static void LongAlert(string message, bool announce = false) => Show(message, announce, true);
 

@@ -110,7 +110,11 @@ namespace EvleVik.Models
 
         public virtual Gender? Gender => _gender;
 
-        public virtual int? YearOfBirth => _yearOfBirth;
+        public virtual int? YearOfBirth
+        {
+            get => _yearOfBirth;
+            set => SetProperty(ref _yearOfBirth, value);
+        }
 
         public virtual bool SkipImpairmentProfile
         {

@@ -32,7 +32,11 @@ namespace EvleVik.ViewModels
         /// <summary>
         /// Exposes the pending value, not Account.Gender, which lags until navigation away.
         /// </summary>
-        public virtual Gender? Gender => _gender;
+        public virtual Gender? Gender
+        {
+            get => _gender;
+            set => SetProperty(ref _gender, value);
+        }
         public virtual Account Account => Account.Instance;
         public virtual XfPickerItemsSource GenderValues => GenderPickerItemSource;
         public virtual DelegateCommand EditProfileCommand { get; }

@@ -166,7 +166,7 @@ public class DeviceMenuViewModel : DeviceBaseViewModel
         // found nothing is shared.
         if (result.Contains("{LOCATION}") || result.Contains("{ADDRESS}"))
         {
-            ToastService.LongAlert("Finding your location", parseHtml:false);
+            ToastService.LongAlert("Finding your location", false);
             location = await GeoLocatorHelper.GetLocationAsync(GeolocationAccuracy.Default, token);
 
             if (location == null)

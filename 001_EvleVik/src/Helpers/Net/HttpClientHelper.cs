@@ -39,11 +39,18 @@ namespace EvleVik.Helpers.Net
             }
         }
 
+        /// <summary>
+        /// The phone's region (ISO 3166 two letters), or empty when it has none (invariant "IV").
+        /// </summary>
         public static string CountryCode
         {
             get
             {
-                try { return RegionInfo.CurrentRegion.TwoLetterISORegionName; }
+                try
+                {
+                    var code = RegionInfo.CurrentRegion.TwoLetterISORegionName;
+                    return code == "IV" ? string.Empty : code;
+                }
                 catch (Exception) { return string.Empty; }
             }
         }

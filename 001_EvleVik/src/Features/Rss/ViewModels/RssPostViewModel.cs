@@ -100,7 +100,7 @@ namespace EvleVik.Features.Rss.ViewModels
         public override void AutoInitialize(INavigationParameters? parameters)
         {
             base.AutoInitialize(parameters);
-            base.AutoInitialize<List<SyndicationItem>>(parameters, nameof(ItemsParameter));
+            base.AutoInitialize<List<SyndicationItem>>(parameters, nameof(ItemsParameter), value => _items = value);
             base.AutoInitialize<SyndicationItem>(parameters, nameof(PostParameter));
         }
 

@@ -223,7 +223,7 @@ namespace EvleVik.Features.Transit.ViewModels
       }
       catch (Exception ex)
       {
-        ToastService.LongAlert(ex.ToString(), includeTrace:false);
+        ToastService.LongAlert(ex.ToString(), false);
       }
     }
 

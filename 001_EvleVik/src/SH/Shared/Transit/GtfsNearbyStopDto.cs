@@ -36,7 +36,7 @@ get
 {
 // Without a location the label has no distance part, so an empty string is used.
 if (NearbyLocation == null) return string.Empty;
-return $"{EvleVik.Converters.ToMetricConverter.Convert((double)NearbyLocation.Distance)} - {EvleVik.Converters.DegreesToCompassPointConverter.DegreesToCompassPoint(NearbyLocation.Azimuth, DegreesToCompassPointOption.PrecisionCardinalTouristicIntercardinalSubintercardinal)}";
+return $"{EvleVik.Converters.ToMetricConverter.Convert((double)NearbyLocation.Distance)} - {EvleVik.Converters.DegreesToCompassPointConverter.DegreesToCompassPoint(NearbyLocation.Azimuth, 16)}";
 }
 }
 /// <summary>
