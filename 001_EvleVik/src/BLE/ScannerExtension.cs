@@ -12,11 +12,10 @@ namespace EvleVik.BLE
         {
             switch (self.ScannerStatus)
             {
-                case ScannerStatus.NotStarted:
+                case ScannerStatus.Stopped:
                     return true;
 
-                case ScannerStatus.Starting:
-                case ScannerStatus.IgnoringNextResult:
+                case ScannerStatus.Paused:
                 case ScannerStatus.Scanning:
                     return false;
 

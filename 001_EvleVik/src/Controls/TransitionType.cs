@@ -14,5 +14,6 @@ namespace EvleVik.Controls
         SlideFromRight = 5,
         SlideFromTop = 6,
         SlideFromBottom = 7,
+        CurveUp = 8,
     }
 }

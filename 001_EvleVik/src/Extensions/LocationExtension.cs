@@ -11,6 +11,11 @@ namespace EvleVik.Extensions
         #region Methods
 
         /// <summary>
+        /// True for a position never set (0, 0).
+        /// </summary>
+        public static bool IsNullOrDefault(this Xamarin.Forms.Maps.Position position) => position.Equals(default(Xamarin.Forms.Maps.Position));
+
+        /// <summary>
         /// Uses platform reverse geocoding and keeps only the first placemark. The result is null
         /// when none come back.
         /// </summary>

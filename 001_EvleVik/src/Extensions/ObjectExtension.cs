@@ -11,6 +11,8 @@ namespace EvleVik.Extensions
     {
         #region Methods
 
+        public static string ToJson(this object self) => JsonConvert.SerializeObject(self);
+
         /// <summary>
         /// Makes a shallow copy: each public property of parent goes to the same-named writable
         /// property of self. Reference values are shared, not cloned. A null parent leaves self

@@ -108,7 +108,11 @@ namespace EvleVik.Models
             }
         }
 
-        public virtual Gender? Gender => _gender;
+        public virtual Gender? Gender
+        {
+            get => _gender;
+            set => SetProperty(ref _gender, value);
+        }
 
         public virtual int? YearOfBirth
         {

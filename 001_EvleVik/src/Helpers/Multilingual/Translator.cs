@@ -19,7 +19,7 @@ namespace EvleVik.Helpers.Multilingual
         /// <summary>
         /// Performs translation of provided text and returns result, specific for current localization.
         /// </summary>
-        public static string Translate(string text, string defaultTranslation = null, CultureInfo cultureInfo = null)
+        public static string Translate(this string text, string defaultTranslation = null, CultureInfo cultureInfo = null)
         {
             // A null key yields an empty string rather than a lookup.
             if (text == null)

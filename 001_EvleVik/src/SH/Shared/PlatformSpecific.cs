@@ -1,3 +1,6 @@
+using Newtonsoft.Json;
+using Xamarin.Forms;
+
 namespace SH.Shared
 {
     /// <summary>
@@ -7,5 +10,21 @@ namespace SH.Shared
     {
         public virtual T Android { get; set; }
         public virtual T iOS { get; set; }
+
+        /// <summary>
+        /// The value for the platform the app runs on.
+        /// </summary>
+        [JsonIgnore]
+        public virtual T Value
+        {
+            get => Device.RuntimePlatform == Device.iOS ? iOS : Android;
+            set
+            {
+                if (Device.RuntimePlatform == Device.iOS)
+                    iOS = value;
+                else
+                    Android = value;
+            }
+        }
     }
 }

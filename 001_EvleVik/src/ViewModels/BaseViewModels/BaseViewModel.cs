@@ -143,6 +143,8 @@ namespace EvleVik.ViewModels.BaseViewModels
 
         public virtual bool IsAdministrator => Account.Instance.IsAdministrator;
 		public virtual bool IsZalmetiaMidatia => IsSpecialAdministrator("special.admin@example.com");
+		public virtual bool IsSolvaNo => IsSpecialAdministrator("solvano@example.com");
+		public virtual bool IsAlonBodeg => IsSpecialAdministrator("alon.bodeg@example.com");
 
 		private bool IsSpecialAdministrator(string user) =>
 				IsAdministrator && Account.Instance.FullName.Equals(user, StringComparison.OrdinalIgnoreCase);

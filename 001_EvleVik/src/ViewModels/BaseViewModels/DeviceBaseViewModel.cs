@@ -5,6 +5,7 @@ using Prism.Services;
 using Prism.Navigation;
 
 using EvleVik.Models;
+using EvleVik.Helpers.NuGet;
 
 namespace EvleVik.ViewModels.BaseViewModels
 {

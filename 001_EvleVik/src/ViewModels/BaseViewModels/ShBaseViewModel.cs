@@ -176,6 +176,14 @@ namespace EvleVik.ViewModels.BaseViewModels
             ToastService.LongAlert($"{exception.GetType().Name}: {exception.Message}");
         }
 
+        protected virtual void HandleCrash(Exception exception) => HandleLongTaskException(exception);
+
+        protected virtual Task HandleExceptionAsync(Exception exception)
+        {
+            Crashes.TrackError(exception);
+            return DisplayAlertAsync(exception.GetType().Name, exception.Message, "Close");
+        }
+
         protected virtual void DoVibrate()
         {
             if (!Settings.Instance.VibrationNotification || string.IsNullOrEmpty(ShDevice.Current.Identifier))

@@ -238,7 +238,7 @@ namespace EvleVik.Features.Home.ViewModels
 
                         // The current device is cleared and the cache emptied before the manual
                         // set, so stale data for the previous device is not reused.
-                        ShDevice.Current.Set((ShDeviceDto)null, ShDevice.Reason.ByUserRequest);
+                        ShDevice.Current.Set((IBleDevice)null, ShDevice.Reason.ByUserRequest);
                         ShService.ClearCache();
                         ShDevice.Current.SetManually(deviceId);
                     }

@@ -206,7 +206,7 @@ namespace EvleVik.Features.Maps.ViewModels
             }
             catch (Exception e)
             {
-                Shiny.Logging.Log.Error(e.Message);
+                global::Shiny.Logging.Log.Error(e.Message);
             }
         }
 

@@ -180,7 +180,7 @@ PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 
 private static class MyStrings
 {
-public static readonly string Platform = App.Resources.AppResources.NextArrivalsPage_Platform;
+public static readonly string Platform = EvleVik.Resources.AppResources.NextArrivalsPage_Platform;
 }
 }
 }

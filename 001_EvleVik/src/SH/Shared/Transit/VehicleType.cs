@@ -5,6 +5,11 @@ namespace SH.Shared.Transit
     public enum VehicleType
     {
         /// <summary>
+        /// No vehicle type; its description is left out of accessibility names.
+        /// </summary>
+        None = -1,
+
+        /// <summary>
         /// Bus is zero, so an unset vehicle type means Bus.
         /// </summary>
         [LocalizedDescription("VehicleType_Bus")]

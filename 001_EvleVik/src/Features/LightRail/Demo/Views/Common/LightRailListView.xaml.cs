@@ -71,7 +71,11 @@ namespace EvleVik.Features.LightRail.Demo.Views.Common
 
         public virtual IEnumerable ItemsSource => (IEnumerable)GetValue(ItemsSourceProperty);
 
-        public virtual DataTemplate ItemTemplate => (DataTemplate)GetValue(ItemTemplateProperty);
+        public virtual DataTemplate ItemTemplate
+        {
+            get => (DataTemplate)GetValue(ItemTemplateProperty);
+            set => SetValue(ItemTemplateProperty, value);
+        }
 
         public virtual bool IsBusy => (bool)GetValue(IsBusyProperty);
 
