@@ -31,6 +31,9 @@ namespace Rg.Plugins.Popup.Pages
             return OnAppearingAnimationEndAsync();
         }
 
+        /// <summary>The back key closes a popup unless the page handles it itself.</summary>
+        protected override bool OnBackButtonPressed() => false;
+
         /// <summary>The back key on a popup: true when the page handled it itself.</summary>
         public bool SendBackButtonPressedToPopup() => OnBackButtonPressed();
     }

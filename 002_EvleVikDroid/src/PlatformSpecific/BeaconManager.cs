@@ -24,7 +24,7 @@ namespace EvleVik.Droid.PlatformSpecific
         protected IObservable<XamBeacon> StartScanning()
         {
             return Observable
-                  .Create<XamBeacon>(ob => throw new NotImplementedException(GetType().FullName + ".StartScanning"));
+                  .Create<XamBeacon>(new Func<IObserver<XamBeacon>, IDisposable>(ob => throw new NotImplementedException(GetType().FullName + ".StartScanning")));
         }
     }
 }

@@ -9,7 +9,7 @@ namespace EvleVik.Helpers.Net
 {
     public class HttpService
     {
-        public static string BaseUrl { get; } = "https://mobile-service.example";
+        public static string BaseUrl { get; } = Environment.GetEnvironmentVariable("EVLEVIK_BASE_URL") ?? "https://mobile-service.example";
         public static string BaseRestUrl { get; } = BaseUrl + "/api/mobile";
 
         /// <summary>
