@@ -44,6 +44,9 @@ namespace Prism
 
         public IContainerProvider Container => _container;
 
+        /// <summary>The running app's container (ContainerLocator may since have been pointed elsewhere).</summary>
+        internal static IContainerExtension AppContainer => (Current as PrismApplicationBase)?._container ?? ContainerLocator.Current;
+
         /// <summary>Not bound to a page: relative navigation starts from the current page.</summary>
         protected INavigationService NavigationService { get; set; }
 

@@ -83,7 +83,7 @@ namespace Prism.Mvvm
                 return;
             }
             var vmType = ViewModelLocationProvider.GetViewModelType(view.GetType());
-            var container = ContainerLocator.Current;
+            var container = PrismApplicationBase.AppContainer;
             if (vmType == null || container == null) return;
             var vm = view is Page page
                 ? container.Resolve(vmType, (typeof(INavigationService), new PageNavigationService(container) { Page = page }))

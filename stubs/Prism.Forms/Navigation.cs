@@ -169,7 +169,7 @@ namespace Prism.Navigation
     /// <summary>Prism's navigation for one page (Page set), or for whatever page is current (Page null).</summary>
     public class PageNavigationService : INavigationService
     {
-        static readonly HashSet<NavigationPage> Busy = new HashSet<NavigationPage>();
+        static readonly HashSet<Page> Busy = new HashSet<Page>();
         readonly IContainerExtension _container;
 
         public PageNavigationService(IContainerExtension container) => _container = container;
@@ -227,22 +227,25 @@ namespace Prism.Navigation
             }
             if (names.Contains("..")) throw new ArgumentException($"'..' may only lead the uri: '{uri}'.");
 
+            if (!absolute && Page != null && !IsShown(Page))
+                throw new InvalidOperationException($"{Page.GetType().Name} is no longer shown, so there is nothing to navigate from.");
             var current = PageUtilities.GetCurrentPage(popups);
-            var leaving = StackPage(absolute ? current : Page ?? current, popups);
+            var leaving = StackPage(current, popups);
+            var origin = absolute ? leaving : StackPage(Page ?? current, popups);
             var queries = names.Select(n => n.IndexOf('?') is var q && q >= 0 ? n.Substring(q) : null).ToList();
             names = names.Select(n => n.Split('?')[0]).ToList();
             var lastParameters = Parameters(queries.Last(), parameters, NavigationMode.New);
             if (leaving != null && !await PageUtilities.CanNavigateAsync(leaving, lastParameters)) return false;
 
             var removed = new List<Page>();
-            for (var anchor = leaving; removed.Count < pops && anchor != null; anchor = Below(anchor, popups))
+            for (var anchor = origin; removed.Count < pops && anchor != null; anchor = Below(anchor, popups))
                 removed.Add(anchor);
             var oldMain = absolute ? app.MainPage : null;
             var oldPopups = absolute && popups != null ? popups.Pages.ToList() : new List<Page>();
             var oldModals = absolute && app.MainPage != null ? app.MainPage.Navigation.ModalStack.ToList() : new List<Page>();
 
             Page root = null, target = null;
-            var host = absolute ? null : HostOf(removed.Count > 0 ? removed.Last() : leaving, popups);
+            var host = absolute ? null : HostOf(removed.Count > 0 ? removed.Last() : origin, popups);
             var later = new List<Page>();
             for (var i = 0; i < names.Count; i++)
             {
@@ -260,7 +263,7 @@ namespace Prism.Navigation
                 }
                 else if (absolute && (isPopup || later.Count > 0 || host == null || page is NavigationPage)) later.Add(page);
                 else if (isPopup) await popups.PushAsync(page, animated);
-                else if (host != null && modal != true && !(page is NavigationPage)) await host.PushAsync(page, animated && !absolute);
+                else if (host != null && (absolute || modal != true) && !(page is NavigationPage)) await host.PushAsync(page, animated && !absolute);
                 else
                 {
                     await app.MainPage.Navigation.PushModalAsync(page, animated);
@@ -270,7 +273,7 @@ namespace Prism.Navigation
 
             if (absolute)
             {
-                foreach (var p in oldPopups) await popups.RemoveAsync(p, false);
+                foreach (var p in oldPopups) await RemovePopup(popups, p, false);
                 foreach (var _ in oldModals) await app.MainPage.Navigation.PopModalAsync(false);
                 app.MainPage = root;
                 foreach (var page in later)
@@ -324,7 +327,7 @@ namespace Prism.Navigation
             var gone = (popups?.Pages.ToList() ?? new List<Page>()).Concat(nav.Navigation.NavigationStack.Skip(1)).ToList();
             if (gone.Count == 0) return true;
             if (!await PageUtilities.CanNavigateAsync(leaving, p)) return false;
-            foreach (var popup in popups?.Pages.ToList() ?? new List<Page>()) await popups.RemoveAsync(popup, false);
+            foreach (var popup in popups?.Pages.ToList() ?? new List<Page>()) await RemovePopup(popups, popup, false);
             lock (Busy) Busy.Add(nav);
             try { await nav.PopToRootAsync(); }
             finally { lock (Busy) Busy.Remove(nav); }
@@ -341,6 +344,12 @@ namespace Prism.Navigation
             if (page == null || popups?.Pages.Contains(page) == true) return page;
             while (page.Parent is Page parent && !(parent is NavigationPage)) page = parent;
             return page;
+        }
+
+        static bool IsShown(Element element)
+        {
+            while (element != null && !(element is Application)) element = element.Parent;
+            return element != null;
         }
 
         /// <summary>The page under this one (popup, navigation stack), or null.</summary>
@@ -371,7 +380,7 @@ namespace Prism.Navigation
 
         static async Task Remove(Page page, IPopupStack popups, bool animated = false)
         {
-            if (popups != null && popups.Pages.Contains(page)) { await popups.RemoveAsync(page, animated); return; }
+            if (popups != null && popups.Pages.Contains(page)) { await RemovePopup(popups, page, animated); return; }
             if (!(page.Parent is NavigationPage nav)) return;
             lock (Busy) Busy.Add(nav);
             try
@@ -382,6 +391,23 @@ namespace Prism.Navigation
             finally { lock (Busy) Busy.Remove(nav); }
         }
 
+        static async Task RemovePopup(IPopupStack popups, Page page, bool animated)
+        {
+            lock (Busy) Busy.Add(page);
+            try { await popups.RemoveAsync(page, animated); }
+            finally { lock (Busy) Busy.Remove(page); }
+        }
+
+        /// <summary>Prism's calls for a page that left without this service (the back key).</summary>
+        static void OnSystemBack(Page gone, Page now)
+        {
+            lock (Busy) if (Busy.Contains(gone) || (now != null && Busy.Contains(now))) return;
+            var p = new NavigationParameters { Mode = NavigationMode.Back };
+            PageUtilities.OnNavigatedFrom(gone, p);
+            if (now != null) PageUtilities.OnNavigatedTo(now, p);
+            PageUtilities.DestroyPage(gone);
+        }
+
         /// <summary>Readies a new page: its view model (and its tabs'), lifecycle hooks, tab activity,
         /// and Prism's calls for pages the platform pops itself (back key).</summary>
         internal static void Setup(Page page)
@@ -389,7 +415,13 @@ namespace Prism.Navigation
             if (ViewModelLocationProvider.IsRegistered(page.GetType()) || ViewModelLocator.GetAutowireViewModel(page))
                 ViewModelLocator.Autowire(page);
             page.Appearing += (s, e) => PageUtilities.OnAppearing(page, true);
-            page.Disappearing += (s, e) => PageUtilities.OnAppearing(page, false);
+            page.Disappearing += (s, e) =>
+            {
+                PageUtilities.OnAppearing(page, false);
+                var popups = PageUtilities.GetPopupStack(PrismApplicationBase.AppContainer);
+                if (popups != null && popups.IsPopup(page) && !popups.Pages.Contains(page))
+                    OnSystemBack(page, StackPage(PageUtilities.GetCurrentPage(popups), popups));
+            };
             if (page is TabbedPage tabs)
             {
                 foreach (var child in tabs.Children) Setup(child);
@@ -399,14 +431,7 @@ namespace Prism.Navigation
             if (page is NavigationPage nav)
             {
                 foreach (var child in nav.Navigation.NavigationStack) Setup(child);
-                nav.Popped += (s, e) =>
-                {
-                    lock (Busy) if (Busy.Contains(nav)) return;
-                    var p = new NavigationParameters { Mode = NavigationMode.Back };
-                    PageUtilities.OnNavigatedFrom(e.Page, p);
-                    if (nav.CurrentPage != null) PageUtilities.OnNavigatedTo(nav.CurrentPage, p);
-                    PageUtilities.DestroyPage(e.Page);
-                };
+                nav.Popped += (s, e) => OnSystemBack(e.Page, nav.CurrentPage == null ? null : nav);
             }
         }
     }

@@ -101,7 +101,7 @@ namespace Prism.Common
         public static IPopupStack GetPopupStack(IContainerExtension container) =>
             container != null && container.IsRegistered(typeof(IPopupStack)) ? (IPopupStack)container.Resolve(typeof(IPopupStack)) : null;
 
-        public static Page GetCurrentPage() => GetCurrentPage(GetPopupStack(ContainerLocator.Current));
+        public static Page GetCurrentPage() => GetCurrentPage(GetPopupStack(PrismApplicationBase.AppContainer));
 
         /// <summary>The page on screen: the top popup, else the top modal or main page followed down
         /// through navigation and tabbed pages.</summary>
