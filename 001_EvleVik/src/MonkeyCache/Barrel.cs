@@ -65,7 +65,8 @@ namespace EvleVik.MonkeyCache.FileStore
 
             var fileName = FileNameFor(url);
             var path = Path.Combine(CacheDirectory, fileName);
-            var partPath = path + ".part";
+            // Each download writes its own part file, so the same URL can be fetched twice at once.
+            var partPath = path + "." + Guid.NewGuid().ToString("N") + ".part";
 
             using (var response = await HttpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false))
             {
