@@ -477,6 +477,7 @@ namespace EvleVik.Server
             });
             c.Response.Headers["X-PelvoNo-Service-Req"] = id.ToString(CultureInfo.InvariantCulture);
             c.Response.Headers["X-PelvoNo-Service-Req-Guid"] = guid.ToString();
+            Console.WriteLine($"service-req: {kind} {id} {guid}{(identifier != null ? " " + identifier : "")}");
         }
 
         // ---- devices
@@ -519,6 +520,8 @@ namespace EvleVik.Server
             } : null).Where(x => x != null).ToArray());
             var members = ClusterMembers(devId).Count();
             if (members > 0) o["NumOfDescendants"] = members;
+            o["ThePhone"] = d["Phone"]?.DeepClone();
+            o["TheWebSite"] = d["WebSite"]?.DeepClone();
             return o;
         }
 

@@ -52,6 +52,8 @@ namespace Xamarin.Essentials
         public static void Open(string number)
         {
             if (string.IsNullOrWhiteSpace(number)) throw new ArgumentNullException(nameof(number));
+            // A phone without telephony (the device file's "phoneDialer": false) has no dialer.
+            if (!DeviceFile.Get("phoneDialer", true)) throw new FeatureNotSupportedException();
             DeviceFile.Log("open: tel:" + number);
         }
     }

@@ -1,6 +1,7 @@
 // Test helpers: the server stand-in on a loopback port, and the app started as the launcher starts it,
 // driven by text-screen commands, each run with its own copy of the device file and app data.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -113,7 +114,10 @@ namespace EvleVik.Tests
         /// <summary>Starts the app against the server, runs the commands, quits and returns what it printed.</summary>
         public static Transcript Run(ServerFixture server, params string[] commands) => Run(server, null, commands);
 
-        public static Transcript Run(ServerFixture server, Action<JObject> device, params string[] commands)
+        public static Transcript Run(ServerFixture server, Action<JObject> device, params string[] commands) => Run(server, device, null, commands);
+
+        /// <summary>As above; env changes the app's environment, e.g. EVLEVIK_DATA to keep the app data between runs.</summary>
+        public static Transcript Run(ServerFixture server, Action<JObject> device, Action<IDictionary<string, string>> env, params string[] commands)
         {
             var folder = Directory.CreateTempSubdirectory("evlevik-").FullName;
             var file = JObject.Parse(File.ReadAllText(Path.Combine(Paths.Root, "stubs", "device.json")));
@@ -126,6 +130,7 @@ namespace EvleVik.Tests
                 info.Environment["EVLEVIK_DATA"] = Path.Combine(folder, "appdata");
                 info.Environment["EVLEVIK_BASE_URL"] = server.Url;
                 info.Environment["EVLEVIK_PROXY"] = server.Url;
+                env?.Invoke(info.Environment);
             });
             var output = new StringBuilder();
             process.OutputDataReceived += (s, e) => { lock (output) output.Append(e.Data).Append('\n'); };

@@ -33,13 +33,12 @@ namespace EvleVik.Converters
 
             // Kilometres times 1000 gives metres before metric formatting, e.g. 1.5 gives 1500 and
             // then a prefixed form.
-            string text = (value * 1000).ToMetric(MetricNumeralFormats.WithSpace);
+            string text = (value * 1000).ToMetric(MetricNumeralFormats.WithSpace, 1);
 
-            // If Humanizer added a prefix the text is no longer a plain number and is returned
-            // without the metres suffix.
+            // If Humanizer added a prefix (e.g. "1.5 k") the metre symbol completes it.
             if (!double.TryParse(text, out _))
             {
-                return text;
+                return text + "m";
             }
 
             return $"{text} {Translator.Meters}";
@@ -52,7 +51,8 @@ namespace EvleVik.Converters
                 return value;
             }
 
-            return Convert(valueInt);
+            // Bound values (route and favourite distances) are kilometres.
+            return Convert(Settings.Instance.ImperialUnits ? valueInt / 1.609344 : valueInt);
         }
 
         public virtual object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

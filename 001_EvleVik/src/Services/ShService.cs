@@ -59,15 +59,14 @@ namespace EvleVik.Services
 
         public static int? GetServiceReqId(HttpResponseMessage response)
         {
-            // GetValues throws when the header is absent; a present but non-numeric value gives
-            // null.
-            var value = response.Headers.GetValues("X-PelvoNo-Service-Req").FirstOrDefault();
+            // An absent or non-numeric value gives null.
+            var value = response.Headers.TryGetValues("X-PelvoNo-Service-Req", out var values) ? values.FirstOrDefault() : null;
             return int.TryParse(value, out var parsedValue) ? (int?) parsedValue : null;
         }
 
         public static Guid GetServiceReqGuid(HttpResponseMessage response)
         {
-            var value = response.Headers.GetValues("X-PelvoNo-Service-Req-Guid").FirstOrDefault();
+            var value = response.Headers.TryGetValues("X-PelvoNo-Service-Req-Guid", out var values) ? values.FirstOrDefault() : null;
             // A missing or unparsable GUID value gives Guid.Empty instead of throwing.
             return Guid.TryParse(value, out var parsedValue) ? parsedValue : Guid.Empty;
         }
@@ -444,7 +443,7 @@ namespace EvleVik.Services
             {
                 // A null location, with no fix available, ends the upload with false and no
                 // request is sent.
-                if (await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Low), cancellationToken) is not {} location) return false;
+                if ((Helpers.XfEssentials.GeoLocatorHelper.FakeLocation ?? await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Low), cancellationToken)) is not {} location) return false;
 
 
                 var queryString = new StringBuilder();

@@ -104,7 +104,7 @@ public class DeviceMenuViewModel : DeviceBaseViewModel
             switch (commandId)
             {
                 case CommandId.Dial:
-                    ExecuteCommand_Dial(ShDevice.Current.DeviceDto);
+                    await ExecuteCommand_Dial(ShDevice.Current.DeviceDto);
                     await NavigationService.GoBackAsync();
                     break;
                 case CommandId.Browse:

@@ -91,11 +91,11 @@ namespace EvleVik.ViewModels
 
             // Any exception from opening the dialer is swallowed so a missing or invalid phone
             // number does not crash the screen.
-            _phoneDialerCommand = new DelegateCommand(() =>
+            _phoneDialerCommand = new DelegateCommand(async () =>
             {
                 try
                 {
-                    OpenPhoneDialer(AppInformation.PelvoNoPhone, true);
+                    await OpenPhoneDialer(AppInformation.PelvoNoPhone, true);
                 }
                 catch (Exception ignore)
                 {

@@ -120,13 +120,13 @@ namespace EvleVik.Helpers.Multilingual
             new XfLanguage { Language = "Russian", NativeLanguage = "русский", CultureName = "ru", IsoLanguageName = "rus" },
             new XfLanguage { Language = "Hebrew", NativeLanguage = "עברית", CultureName = "he", IsoLanguageName = "heb", Rtl = true },
             new XfLanguage { Language = "Arabic", NativeLanguage = "عربى", CultureName = "ar", IsoLanguageName = "ara", Rtl = true },
-            new XfLanguage { Language = "Romanian", NativeLanguage = "Română", CultureName = "ro", IsoLanguageName = "rum" },
+            new XfLanguage { Language = "Romanian", NativeLanguage = "Română", CultureName = "ro", IsoLanguageName = "rum", AltLanguageName = "ron" },
             new XfLanguage { Language = "German", NativeLanguage = "Deutsche", CultureName = "de", IsoLanguageName = "deu" },
             new XfLanguage { Language = "Polish", NativeLanguage = "Polski", CultureName = "pl", IsoLanguageName = "pol" },
             new XfLanguage { Language = "Spanish", NativeLanguage = "Español", CultureName = "es", IsoLanguageName = "spa" },
             new XfLanguage { Language = "Dutch", NativeLanguage = "Nederlands", CultureName = "nl", IsoLanguageName = "dut", AltLanguageName = "nld" },
             new XfLanguage { Language = "Turkish", NativeLanguage = "Türk", CultureName = "tr", IsoLanguageName = "tur" },
-            new XfLanguage { Language = "Chinese", NativeLanguage = "中文", CultureName = "zh-TW", IsoLanguageName = "chi" },
+            new XfLanguage { Language = "Chinese", NativeLanguage = "中文", CultureName = "zh-TW", IsoLanguageName = "chi", AltLanguageName = "zho" },
             new XfLanguage { Language = "Japanese", NativeLanguage = "日本", CultureName = "ja", IsoLanguageName = "jpn" }
         };
 

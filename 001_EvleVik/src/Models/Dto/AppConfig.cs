@@ -212,10 +212,14 @@ namespace EvleVik.Models.Dto
             RssiAnalyzerConfig?.SetToPreferences();            
             BleConfig.Instance.CopyPropertiesFrom(RssiAnalyzerConfig);
 
-            PreferencesHelper<AppSettings>.SetToPreferences(AppSettings);
-            AppSettings.Instance.CopyPropertiesFrom(AppSettings);
+            // A section the server left out keeps the stored one.
+            if (AppSettings != null)
+            {
+                PreferencesHelper<AppSettings>.SetToPreferences(AppSettings);
+                AppSettings.Instance.CopyPropertiesFrom(AppSettings);
+            }
 
-            PreferencesHelper<AppInformation>.SetToPreferences(AppInformation);
+            if (AppInformation != null) PreferencesHelper<AppInformation>.SetToPreferences(AppInformation);
 
             return this;
         }

@@ -486,7 +486,7 @@ namespace EvleVik.ViewModels.BaseViewModels
             }
         }
 
-        protected virtual bool ExecuteCommand_Dial(ShDeviceDto? deviceDto)
+        protected virtual async Task<bool> ExecuteCommand_Dial(ShDeviceDto? deviceDto)
         {
             string? thePhone = deviceDto?.ThePhone;
 
@@ -500,7 +500,7 @@ namespace EvleVik.ViewModels.BaseViewModels
 
             try
             {
-                OpenPhoneDialer(thePhone, accessibility: true);
+                await OpenPhoneDialer(thePhone, accessibility: true);
                 result = true;
             }
             catch (Exception)
@@ -593,7 +593,7 @@ namespace EvleVik.ViewModels.BaseViewModels
         /// calling via default phone app
         /// https://developer.android.com/guide/components/intents-common
         /// </summary>
-        public virtual async void OpenPhoneDialer(string phoneNumber, bool accessibility)
+        public virtual async Task OpenPhoneDialer(string phoneNumber, bool accessibility)
         {
             if (String.IsNullOrWhiteSpace(phoneNumber))
                 return;

@@ -47,10 +47,11 @@ namespace EvleVik.Features.Admin.Views
             var reloadButton = new Button { Text = "Reload" };
             reloadButton.SetBinding(Button.CommandProperty, nameof(AppConfigViewModel.ReloadCommand));
 
-            var transitButtonPicker = new Picker();
+            var transitButtonPicker = new Picker { ItemDisplayBinding = new Binding("Key") };
             transitButtonPicker.SetBinding(Picker.ItemsSourceProperty, nameof(AppConfigViewModel.TransitButtonValues));
             // The path points into AppSettings, so the picked item is written back there.
-            transitButtonPicker.SetBinding(Picker.SelectedItemProperty, "AppSettings.TransitButton");
+            transitButtonPicker.SetBinding(Picker.SelectedItemProperty, new Binding("AppSettings.TransitButton",
+                converter: new Converters.PickerItemConverter(), converterParameter: transitButtonPicker));
 
             var pausedInBackgroundSwitch = new Switch();
             pausedInBackgroundSwitch.SetBinding(Switch.IsToggledProperty, "BleConfig.PausedInBackground.Value");

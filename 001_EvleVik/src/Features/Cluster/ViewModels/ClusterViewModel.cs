@@ -235,7 +235,7 @@ namespace EvleVik.Features.Cluster.ViewModels
             switch ((DeviceMenuViewModel.CommandId) arg.Id)
             {
                 case DeviceMenuViewModel.CommandId.Dial:
-                    ExecuteCommand_Dial(ClusterDtoParameter);
+                    await ExecuteCommand_Dial(ClusterDtoParameter);
                     break;
 
                 case DeviceMenuViewModel.CommandId.Browse:

@@ -263,6 +263,7 @@ namespace EvleVik.Features.Settings.ViewModels
                 // Locales are read before either list item is added, so a failure leaves the list
                 // unchanged and falls back to the default voice below.
                 var locales = (await TextToSpeech.GetLocalesAsync()).ToArray();
+                TtsLocaleValues.Clear();
                 TtsLocaleValues.AddItem(AppResources.SettingsPage_SystemDefaultLanguage, 0);
                 TtsLocaleValues.AddRange(locales.Select(locale => new KeyValuePair<string, object>(locale.Name, locale)));
                 // A saved locale is matched on its Language code alone, so when several voices

@@ -57,11 +57,11 @@ namespace EvleVik.Features.Technician.ViewModels
         {
             // Errors from the dialer are routed to HandleException, so they are reported and do
             // not escape the command.
-            _dialCommand = new DelegateCommand<string>(phoneNumber =>
+            _dialCommand = new DelegateCommand<string>(async phoneNumber =>
             {
                 try
                 {
-                    OpenPhoneDialer(phoneNumber, true);
+                    await OpenPhoneDialer(phoneNumber, true);
                 }
                 catch (Exception ex)
                 {
