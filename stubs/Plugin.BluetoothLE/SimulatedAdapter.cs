@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
@@ -17,7 +18,8 @@ namespace Plugin.BluetoothLE
         public static IAdapter Current { get; set; } = new SimulatedAdapter();
     }
 
-    /// <summary>Adapter status from the device file's "bluetooth"; scans advertise its "peripherals" about once a second.</summary>
+    /// <summary>Adapter status from the device file's "bluetooth"; scans advertise its "peripherals" about once a second.
+    /// The file is read again when it changes, so a peripheral taken out of it falls silent.</summary>
     public class SimulatedAdapter : IAdapter
     {
         static readonly TimeSpan AdvertisingPeriod = TimeSpan.FromSeconds(1);
@@ -25,12 +27,15 @@ namespace Plugin.BluetoothLE
         readonly Subject<Unit> _stopScan = new Subject<Unit>();
         readonly object _lock = new object();
         string _fileStatus;
+        DateTime _fileTime;
         AdapterStatus? _set; // SetAdapterState's choice, until the device file's value changes
 
         public AdapterStatus Status
         {
             get
             {
+                var time = File.Exists(DeviceFile.Path) ? File.GetLastWriteTimeUtc(DeviceFile.Path) : default;
+                if (time != _fileTime) { _fileTime = time; DeviceFile.Reload(); }
                 var file = DeviceFile.Get("bluetooth", "PoweredOn");
                 lock (_lock)
                 {

@@ -113,7 +113,12 @@ namespace EvleVik.Tests
         /// <summary>Starts the app against the server, runs the commands, quits and returns what it printed.</summary>
         public static Transcript Run(ServerFixture server, params string[] commands) => Run(server, null, commands);
 
-        public static Transcript Run(ServerFixture server, Action<JObject> device, params string[] commands)
+        public static Transcript Run(ServerFixture server, Action<JObject> device, params string[] commands) =>
+            Run(server, device, null, commands);
+
+        /// <summary>As Run; at each command "edit" the phone's senses change: once the commands before
+        /// it are done (a "screen" stands in its place), edit changes the device file.</summary>
+        public static Transcript Run(ServerFixture server, Action<JObject> device, Action<JObject> edit, params string[] commands)
         {
             var folder = Directory.CreateTempSubdirectory("evlevik-").FullName;
             var file = JObject.Parse(File.ReadAllText(Path.Combine(Paths.Root, "stubs", "device.json")));
@@ -132,8 +137,19 @@ namespace EvleVik.Tests
             process.ErrorDataReceived += (s, e) => { };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
+            var sent = 0;
             foreach (var command in commands.Append("quit"))
-                process.StandardInput.WriteLine(command);
+            {
+                process.StandardInput.WriteLine(command == "edit" ? "screen" : command);
+                process.StandardInput.Flush();
+                sent++;
+                if (command != "edit") continue;
+                var echoed = new Func<int>(() => { lock (output) return ("\n" + output).Split("\n> ").Length - 1; });
+                while (echoed() < sent && !process.HasExited) Thread.Sleep(50);
+                var changed = JObject.Parse(File.ReadAllText(devicePath));
+                edit(changed);
+                File.WriteAllText(devicePath, changed.ToString());
+            }
             process.StandardInput.Close();
             if (!process.WaitForExit(120_000))
                 process.Kill(true);

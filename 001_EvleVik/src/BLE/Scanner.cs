@@ -629,13 +629,15 @@ namespace EvleVik.BLE
 
         /// <summary>
         /// The watchdog is stopped first so it cannot restart the scan while it is being torn down.
-        /// Ending with Stopped lets the next StartWatchdog create a new timer.
+        /// Ending with Stopped lets the next StartWatchdog create a new timer; the pause count
+        /// starts again from zero.
         /// </summary>
         public virtual void StopScanning()
         {
             StopWatchdog();
             Stop();
             Reset();
+            lock (_lock) _paused = 0;
             ScannerStatus = ScannerStatus.Stopped;
             MessagingCenter.Send<object>(this, "BleScannerStopped");
         }

@@ -32,7 +32,7 @@ namespace EvleVik.BLE.Commands
 	public abstract class BleCommand : IBleCommand
 	{
 		/// <summary>
-		/// Resolved once for all commands; Send pauses it and Dispose resumes it on every path.
+		/// Resolved once for all commands; Send pauses it and Dispose resumes it when Send did.
 		/// </summary>
 		protected static IScanner Scanner { get; } = App.ContainerProvider.Resolve<IScanner>();
 		private static readonly IBleLogger _logger = App.ContainerProvider.Resolve<IBleLogger>();
@@ -45,6 +45,7 @@ namespace EvleVik.BLE.Commands
 		private readonly TimeSpan _operationTimeout = BleConfig.Instance.OperationTimeoutTimeSpan;
 
 		private bool _lockTaken;
+		private bool _scannerPaused;
 		private bool _sending;
 		private bool? _commandSent;
 		private Action<BleCommand, bool> _commandSentCallback;
@@ -156,6 +157,7 @@ namespace EvleVik.BLE.Commands
 				Log("Begin - send command");
 				
 				Scanner.Pause();
+				_scannerPaused = true;
 				
 				if (BleDevice.IsDisposed)
 					throw new BleDeviceIsDisposedException();
@@ -543,7 +545,9 @@ namespace EvleVik.BLE.Commands
 						Log(VerboseLogging, "disposing: lock released.");
 					}
 
-					Scanner.Resume();
+					// Only a command that paused the scanner resumes it, so another command's pause
+					// is not ended.
+					if (_scannerPaused) Scanner.Resume();
 
 					// A chain goes on only after success; it reuses the first callback and
 					// inherits whether to drop the connection.

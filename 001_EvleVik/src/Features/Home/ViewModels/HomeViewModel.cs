@@ -636,8 +636,8 @@ namespace EvleVik.Features.Home.ViewModels
         }
 
         /// <summary>
-        /// Visibility flags may have changed on other pages, so they are refreshed each time the
-        /// page appears. A failed notification permission request is only reported to crash
+        /// Visibility flags and the current device may have changed on other pages, so they and the
+        /// button descriptions are refreshed each time the page appears. A failed notification permission request is only reported to crash
         /// tracking.
         /// </summary>
         public override async void OnViewAppearing()
@@ -645,6 +645,7 @@ namespace EvleVik.Features.Home.ViewModels
             try
             {
                 base.OnViewAppearing();
+                ShDeviceChanged();
                 RaisePropertyChanged(nameof(IsAdministrator));
                 RaisePropertyChanged(nameof(IsTransitToolbarVisible));
                 RaisePropertyChanged(nameof(IsTransitButtonVisible));

@@ -35,11 +35,12 @@ namespace EvleVik.Features.LightRail.ViewModels
             InternalBeepCommand = new DelegateCommand(() => { ExecuteBeepCommand(BeepCommand.Beeper.InternalBeeper); })
                 .ObservesCanExecute(() => IsNotBusy);
 
-            // Refreshes the bound device and last-seen values once a second; returning false after
-            // navigating away stops the timer, and it is not restarted on return.
+            // Refreshes the bound device, its advertisement and last-seen values once a second;
+            // returning false after navigating away stops the timer, and it is not restarted on return.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
                 RaisePropertyChanged(nameof(Sh300Parameter));
+                RaisePropertyChanged(nameof(AdvertisementData));
                 RaisePropertyChanged(nameof(LastSeen));
                 return !_navigatedFrom;
             });

@@ -68,6 +68,6 @@ namespace SH.Shared.Dto
         /// matches.
         /// </summary>
         private ShDeviceDataAudioDto FindDeviceDataAudioByLanguage(string langNameEnglish)
-            => Audios?.FindFirst(audio => audio.LangNameEnglish.Equals(langNameEnglish));
+            => Audios?.FindFirst(audio => string.Equals(audio.LangNameEnglish, langNameEnglish));
     }
 }
