@@ -1,6 +1,7 @@
 // Test helpers: the server stand-in on a loopback port, and the app started as the launcher starts it,
 // driven by text-screen commands, each run with its own copy of the device file and app data.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -118,7 +119,11 @@ namespace EvleVik.Tests
 
         /// <summary>As Run; at each command "edit" the phone's senses change: once the commands before
         /// it are done (a "screen" stands in its place), edit changes the device file.</summary>
-        public static Transcript Run(ServerFixture server, Action<JObject> device, Action<JObject> edit, params string[] commands)
+        public static Transcript Run(ServerFixture server, Action<JObject> device, Action<JObject> edit, params string[] commands) =>
+            Run(server, device, edit, null, commands);
+
+        /// <summary>As above; env changes the app's environment, e.g. EVLEVIK_DATA to keep the app data between runs.</summary>
+        public static Transcript Run(ServerFixture server, Action<JObject> device, Action<JObject> edit, Action<IDictionary<string, string>> env, params string[] commands)
         {
             var folder = Directory.CreateTempSubdirectory("evlevik-").FullName;
             var file = JObject.Parse(File.ReadAllText(Path.Combine(Paths.Root, "stubs", "device.json")));
@@ -131,6 +136,7 @@ namespace EvleVik.Tests
                 info.Environment["EVLEVIK_DATA"] = Path.Combine(folder, "appdata");
                 info.Environment["EVLEVIK_BASE_URL"] = server.Url;
                 info.Environment["EVLEVIK_PROXY"] = server.Url;
+                env?.Invoke(info.Environment);
             });
             var output = new StringBuilder();
             process.OutputDataReceived += (s, e) => { lock (output) output.Append(e.Data).Append('\n'); };
