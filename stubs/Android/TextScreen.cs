@@ -43,7 +43,7 @@ namespace Xamarin.Forms.Platform.Android
         public bool Closed => Activity?.IsFinishing == true;
 
         public const string Help = "commands: tap N, longpress N, type N text, toggle N, pick N item, select N, swipe N left|right|up|down, " +
-                                   "tool N, tab N, answer text, back, wait S, screen, quit";
+                                   "tool N, tab N, answer text, back, wait S, open URI (an app link), screen, quit";
 
         sealed class Dialog
         {
@@ -781,6 +781,10 @@ namespace Xamarin.Forms.Platform.Android
                         try { return Do(verb, arg); }
                         catch (Exception e) { UiLoop.Report(e); return null; }
                     });
+                    break;
+                case "open":
+                    if (Uri.TryCreate(arg, UriKind.Absolute, out var link)) UiLoop.Invoke(() => Xamarin.Forms.Application.Current?.SendOnAppLinkRequestReceived(link));
+                    else error = Help;
                     break;
                 default: error = Help; break;
             }

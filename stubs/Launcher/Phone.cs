@@ -1,5 +1,6 @@
 // The phone's part (no stand-in of a package): sets the HTTP proxy, starts the MainLauncher activity, runs the text screen on stdin/stdout.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -49,6 +50,8 @@ namespace EvleVik.Launcher
         public static Activity Start()
         {
             SetProxy();
+            // Numbers and dates are formatted as the phone's locale says, as on Android.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo(Stubs.DeviceFile.Get("locale", "en-US"));
             var type = FindMainActivity();
             return UiLoop.Invoke(() =>
             {

@@ -399,6 +399,8 @@ namespace Prism.Navigation
             if (page is NavigationPage nav)
             {
                 foreach (var child in nav.Navigation.NavigationStack) Setup(child);
+                nav.PropertyChanging += (s, e) => { if (e.PropertyName == "CurrentPage" && nav.CurrentPage != null) PageUtilities.SetActive(nav.CurrentPage, false); };
+                nav.PropertyChanged += (s, e) => { if (e.PropertyName == "CurrentPage" && nav.CurrentPage != null) PageUtilities.SetActive(nav.CurrentPage, true); };
                 nav.Popped += (s, e) =>
                 {
                     lock (Busy) if (Busy.Contains(nav)) return;

@@ -98,6 +98,13 @@ namespace Prism.Common
                     if (t is IActiveAware aware) aware.IsActive = child == tabs.CurrentPage;
         }
 
+        /// <summary>IActiveAware: a navigation page's current page (page and view model) is active while it is on top.</summary>
+        internal static void SetActive(Page page, bool active)
+        {
+            foreach (var t in new[] { page, page.BindingContext }.Distinct())
+                if (t is IActiveAware aware) aware.IsActive = active;
+        }
+
         public static IPopupStack GetPopupStack(IContainerExtension container) =>
             container != null && container.IsRegistered(typeof(IPopupStack)) ? (IPopupStack)container.Resolve(typeof(IPopupStack)) : null;
 
