@@ -150,7 +150,9 @@ R.MapDelete("/notifications", (HttpContext c, int days) => S.Write(() =>
 R.MapGet("/transit/nearby", (HttpContext c, string latitude, string longitude, string radius, string imperialUnits) =>
 {
     if (S.NotServed(c)) return Results.StatusCode(501);
-    if (!Store.TryNum(latitude, out var lat) || !Store.TryNum(longitude, out var lon) || !Store.TryNum(radius, out var rad))
+    // Query numbers are invariant, as ASP.NET binds them: "31,77" is refused.
+    bool Num(string q, out double v) => double.TryParse(q, NumberStyles.Float, CultureInfo.InvariantCulture, out v);
+    if (!Num(latitude, out var lat) || !Num(longitude, out var lon) || !Num(radius, out var rad))
         return Store.Err(400, "latitude, longitude and radius are required numbers");
     var imp = Store.Bool(imperialUnits);
     var list = S.Read(() => new JsonArray(S.Stops
