@@ -35,11 +35,11 @@ namespace EvleVik.Converters
             // then a prefixed form.
             string text = (value * 1000).ToMetric(MetricNumeralFormats.WithSpace);
 
-            // If Humanizer added a prefix the text is no longer a plain number and is returned
-            // without the metres suffix.
+            // If Humanizer added a prefix ("2.5 k") the text is no longer a plain number; the metre
+            // symbol completes it ("2.5 km").
             if (!double.TryParse(text, out _))
             {
-                return text;
+                return text + "m";
             }
 
             return $"{text} {Translator.Meters}";

@@ -64,9 +64,11 @@ namespace EvleVik.Features.Favorites.ViewModels
             if (_currentLocation == null)
             {
                 // The position is cached for the life of this view model, so later queries reuse
-                // the first fix. When a fresh fix yields null, the last known position is used
-                // instead.
-                _currentLocation = await GeoLocatorHelper.GetLocationAsync(GeolocationAccuracy.Default, cancellationToken) ?? await GeoLocatorHelper.GetLastKnownLocationAsync();
+                // the first fix. When no fresh fix comes (the helper throws), the last known
+                // position is used instead.
+                try { _currentLocation = await GeoLocatorHelper.GetLocationAsync(GeolocationAccuracy.Default, cancellationToken); }
+                catch (Exception) when (!cancellationToken.IsCancellationRequested) { }
+                _currentLocation ??= await GeoLocatorHelper.GetLastKnownLocationAsync();
             }
 
             return _currentLocation ?? null;
@@ -105,8 +107,9 @@ namespace EvleVik.Features.Favorites.ViewModels
             var distance = response.Routes.First().Legs.First().Steps.Sum(s => s.Distance.Value);
             var duration = response.Routes.First().Legs.First().Steps.Sum(s => s.Duration.Value);
 
-            // The route is summed in metres, so 12500 becomes 12.5 kilometres.
-            favoriteLocation.DistanceToLocation = distance / 1000d;
+            // The route is summed in metres, so 12500 becomes 12.5 kilometres (miles with imperial
+            // units, as the distance converter reads it).
+            favoriteLocation.DistanceToLocation = distance / (Settings.ImperialUnits ? 1609.344 : 1000d);
             // The summed step durations are in seconds, so 1800 becomes a 30-minute TimeSpan.
             favoriteLocation.TimeToLocation = TimeSpan.FromSeconds(duration);
 

@@ -40,9 +40,9 @@ namespace EvleVik.Features.LightRail.ViewModels
 
                 // Stops are added only after the selected stop's id is found. The selected stop
                 // itself is left out. For a route A, B, C, D with B picked, the list is C, D. If
-                // the id never matches, the list stays empty.
+                // the id never matches, or no stop is selected, the list stays empty.
                 var canAdd = false;
-                foreach (var stop in SelectedStop.Route.Stops)
+                foreach (var stop in SelectedStop?.Route.Stops ?? new ObservableCollection<ObtenexStopViewModel>())
                 {
                     if (canAdd)
                     {

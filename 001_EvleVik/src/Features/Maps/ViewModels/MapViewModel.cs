@@ -141,10 +141,10 @@ namespace EvleVik.Features.Maps.ViewModels
         public virtual ObservableRangeCollection<XfCircle> Circles => _circles;
 
         /// <summary>
-        /// MapRadius stays null until FitMapBounds first finds a coordinate. After that, the ??=
-        /// default keeps it non-null, so every later GPS fix refits the map.
+        /// MapRadius stays null until FitMapBounds first finds a coordinate; until then every GPS
+        /// fix fits the map, later only a fix outside the shown radius does.
         /// </summary>
-        private bool AlwaysFitMapBounds => MapRadius.HasValue;
+        private bool AlwaysFitMapBounds => !MapRadius.HasValue;
 
         private double? _accuracy;
         public virtual double? Accuracy => _accuracy;
@@ -456,7 +456,8 @@ namespace EvleVik.Features.Maps.ViewModels
             var distance = response.Routes.First().Legs.First().Steps.Sum(s => s.Distance.Value);
             var duration = response.Routes.First().Legs.First().Steps.Sum(s => s.Duration.Value);
 
-            route.DistanceToLocation = distance / 1000.0;
+            // In the units the distance converter reads: kilometres, or miles with imperial units.
+            route.DistanceToLocation = distance / (Settings.ImperialUnits ? 1609.344 : 1000.0);
             route.TimeToLocation = TimeSpan.FromSeconds(duration);
             Route = route;
 

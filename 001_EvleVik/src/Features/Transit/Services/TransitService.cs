@@ -76,7 +76,7 @@ namespace EvleVik.Features.Transit.Services
 
         public virtual async Task<ServiceResponse<List<GtfsNearbyStopDto>>> GetNearbyStopsAsync(Xamarin.Essentials.Location location, CancellationToken cancellationToken)
         {
-            string relativeUrl = $"transit/nearby?latitude={location.Latitude}&longitude={location.Longitude}&radius={Settings.TransitNearbyStopsRadius}&imperialUnits={Settings.ImperialUnits}";
+            string relativeUrl = FormattableString.Invariant($"transit/nearby?latitude={location.Latitude}&longitude={location.Longitude}&radius={Settings.TransitNearbyStopsRadius}&imperialUnits={Settings.ImperialUnits}");
             using (var request = await HttpRequestObject(HttpMethod.Get, relativeUrl))
             using (var response = await Client.SendAsync(request, cancellationToken))
             {
@@ -181,7 +181,7 @@ namespace EvleVik.Features.Transit.Services
                 var arrivalsResult = new NextArrivalsResult
                 {
                     NextArrivals = JsonConvert.DeserializeObject<List<NextArrivalDto>>(responseContent),
-                    IsFixedTimetables = bool.TryParse(response.Headers.GetValues("X-PelvoNo-Transit-Fixed-Timetables").FirstOrDefault(), out var isFixedTimetables) ? isFixedTimetables : false,
+                    IsFixedTimetables = response.Headers.TryGetValues("X-PelvoNo-Transit-Fixed-Timetables", out var values) && bool.TryParse(values.FirstOrDefault(), out var isFixedTimetables) && isFixedTimetables,
                 };
                 if (includeStop)
                     stop = response.GetObjectFromHeaders<GtfsStopDto>("X-PelvoNo-Transit-Stop");

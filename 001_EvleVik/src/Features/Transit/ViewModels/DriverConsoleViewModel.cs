@@ -146,12 +146,11 @@ namespace EvleVik.Features.Transit.ViewModels
                 // handler.
                 _hubConnection = DriverConsoleService.HubConnectionFactory();
 
-                // Closed passes a null error when the connection is stopped without a fault, so
-                // error.Message would throw in that case.
+                // Closed passes a null error when the connection is stopped without a fault.
                 _hubConnection.Closed += async (error) =>
                 {
                     Crashes.TrackError(error);
-                    LogItems.Insert(0, $"Closed: {error.Message}");
+                    Device.BeginInvokeOnMainThread(() => LogItems.Insert(0, $"Closed: {error?.Message}"));
 
                     // A zero delay still yields, so the restart runs as a continuation rather than
                     // inline within the Closed callback.
@@ -159,22 +158,23 @@ namespace EvleVik.Features.Transit.ViewModels
                     // Restarts once on close; if StartAsync throws here, nothing catches it inside
                     // this handler and no further retry is made.
                     await _hubConnection.StartAsync();
-                    LogItems.Insert(0, $"StartAsync({_hubConnection.State})");
+                    Device.BeginInvokeOnMainThread(() => LogItems.Insert(0, $"StartAsync({_hubConnection.State})"));
                 };
 
                 _hubConnection.Reconnecting += (error) =>
                 {
-                    LogItems.Insert(0, $"Reconnecting({_hubConnection.State}): {error.Message}");
+                    Device.BeginInvokeOnMainThread(() => LogItems.Insert(0, $"Reconnecting({_hubConnection.State}): {error.Message}"));
                     return Task.CompletedTask;
                 };
 
                 _hubConnection.Reconnected += (connectionId) =>
                 {
-                    LogItems.Insert(0, $"Reconnected({_hubConnection.State}): {connectionId}");
+                    Device.BeginInvokeOnMainThread(() => LogItems.Insert(0, $"Reconnected({_hubConnection.State}): {connectionId}"));
                     return Task.CompletedTask;
                 };
 
-                _hubConnection.On<BookingRequest>("BusBooking", bookingRequest =>
+                // The hub calls these handlers off the main thread; the lists are the UI's.
+                _hubConnection.On<BookingRequest>("BusBooking", bookingRequest => Device.BeginInvokeOnMainThread(() =>
                 {
                     try
                     {
@@ -185,11 +185,11 @@ namespace EvleVik.Features.Transit.ViewModels
                     {
                         LogItems.Insert(0, error.Message);
                     }
-                });
+                }));
 
                 // Only a booking still Waiting becomes Canceled; Arrived or already Canceled
                 // entries with the same Guid are left as they are.
-                _hubConnection.On<Guid>("CancelBooking", requestGuid =>
+                _hubConnection.On<Guid>("CancelBooking", requestGuid => Device.BeginInvokeOnMainThread(() =>
                 {
                     try
                     {
@@ -209,11 +209,11 @@ namespace EvleVik.Features.Transit.ViewModels
                     {
                         LogItems.Insert(0, error.Message);
                     }
-                });
+                }));
 
                 // Marks every booking at that stop as Arrived, whatever its current state,
                 // including Canceled ones.
-                _hubConnection.On<string>("BusArrival", stopCode =>
+                _hubConnection.On<string>("BusArrival", stopCode => Device.BeginInvokeOnMainThread(() =>
                 {
                     try
                     {
@@ -229,18 +229,18 @@ namespace EvleVik.Features.Transit.ViewModels
                     {
                         LogItems.Insert(0, error.Message);
                     }
-                });
+                }));
 
                 // The Guid payload is ignored; each message adds one to the counter, so duplicates
                 // are counted twice.
-                _hubConnection.On<Guid>("GettingOffTheBus", _ =>
+                _hubConnection.On<Guid>("GettingOffTheBus", _ => Device.BeginInvokeOnMainThread(() =>
                 {
                     GetOffTheBus += 1;
                     VibrationHelper.TryVibrate();
                     // A string entry, not a BookingRequest, so the "Remove all Arrived/Canceled"
                     // actions never remove it; only "Remove all Messages" does.
                     Items.Insert(0, "A passenger wants to get off");
-                });
+                }));
 
                 await _hubConnection.StartAsync();
                 LogItems.Insert(0, $"StartAsync({_hubConnection.State})");

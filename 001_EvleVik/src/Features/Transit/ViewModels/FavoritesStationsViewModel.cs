@@ -91,9 +91,9 @@ namespace EvleVik.Features.Transit.ViewModels
                 using var __ = FACancellationTokenSource;
 
                 var response =
-                    (await _transitService.GetFavoritesStopsAsync(FACancellationTokenSource.Token))!;
-                StopCollection = response.Result;
-                _serviceReq = response.ServiceReq;
+                    await _transitService.GetFavoritesStopsAsync(FACancellationTokenSource.Token);
+                StopCollection = response?.Result;
+                _serviceReq = response?.ServiceReq;
             }
             catch (Exception exception)
             {

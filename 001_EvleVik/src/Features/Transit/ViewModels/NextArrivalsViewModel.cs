@@ -372,6 +372,8 @@ namespace EvleVik.Features.Transit.ViewModels
             result = await _transitService.GetNextArrivalsAsync(GtfsStopParameter, FACancellationTokenSource.Token);
           }
 
+          // A failed request (null) shows no arrivals for the stop.
+          result ??= new NextArrivalsResult { NextArrivals = new List<NextArrivalDto>(), Stop = GtfsStopParameter };
           Items = result.NextArrivals;
           IsFixedTimetables = result.IsFixedTimetables;
           // The stop is replaced by an empty GtfsStopDto when the result has none. This keeps

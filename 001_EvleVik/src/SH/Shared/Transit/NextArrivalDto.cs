@@ -68,7 +68,8 @@ get => _expectedArrivalTime;
 set
 {
 if (DateTime.Equals(_expectedArrivalTime, value)) return;
-_expectedArrivalTime = value;
+// Kept as local time, which the minutes text and the converters compare with DateTime.Now.
+_expectedArrivalTime = value.Kind == DateTimeKind.Utc ? value.ToLocalTime() : value;
 // The minutes text depends on the current clock as well, so it changes only when this property is
 // set or a view reads it again.
 OnPropertyChanged(nameof(HumanizedExpectedArrivalTime));
