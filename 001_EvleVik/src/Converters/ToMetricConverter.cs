@@ -35,7 +35,8 @@ namespace EvleVik.Converters
             // then a prefixed form.
             string text = (value * 1000).ToMetric(MetricNumeralFormats.WithSpace, 1);
 
-            // If Humanizer added a prefix (e.g. "1.5 k") the metre symbol completes it.
+            // If Humanizer added a prefix ("2.5 k") the text is no longer a plain number; the metre
+            // symbol completes it ("2.5 km").
             if (!double.TryParse(text, out _))
             {
                 return text + "m";
