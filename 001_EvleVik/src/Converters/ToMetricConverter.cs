@@ -33,7 +33,7 @@ namespace EvleVik.Converters
 
             // Kilometres times 1000 gives metres before metric formatting, e.g. 1.5 gives 1500 and
             // then a prefixed form.
-            string text = (value * 1000).ToMetric(MetricNumeralFormats.WithSpace, 1);
+            string text = (value * 1000).ToMetric(MetricNumeralFormats.WithSpace);
 
             // If Humanizer added a prefix ("2.5 k") the text is no longer a plain number; the metre
             // symbol completes it ("2.5 km").
