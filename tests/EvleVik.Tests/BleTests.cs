@@ -40,12 +40,8 @@ namespace EvleVik.Tests
         [Fact]
         public void NearDevicesFollowTheScan()
         {
-            var run = Phone.Run(_server, null, device =>
-                {
-                    Peripheral(device, "CH-1001")["rssi"] = -70;
-                    ((JArray)device["peripherals"]).Remove(Peripheral(device, "PTR600"));
-                },
-                AsAdmin("tap 1", "wait 2", "edit", "wait 2", "screen", "wait 16", "screen"));
+            var run = Phone.Run(_server, AsAdmin("tap 1", "wait 2", "edit peripherals[0].rssi=-70", "edit peripherals[3]=",
+                "wait 2", "screen", "wait 16", "screen"));
 
             var list = run.After(Admin.Length + 2);
             InOrder(list, "CH-1001 | CallHear | Pharmacy call button | ID: 1001",
@@ -55,8 +51,8 @@ namespace EvleVik.Tests
                 "SH300-01 | Sh300 | SH300-01", "(iBeacon) | Kontakt | Museum hall beacon | ID: 100.7");
             Assert.DoesNotContain("Kontakt | Unknown", list);
             Assert.Contains("CH-1001 | CallHear | Pharmacy call button | ID: 1001 | Rssi: | -70 | Filtered Rssi: | -58 |",
-                run.After(Admin.Length + 4));
-            var later = run.After(Admin.Length + 6);
+                run.After(Admin.Length + 5));
+            var later = run.After(Admin.Length + 7);
             Assert.DoesNotContain("PTR600", later);
             InOrder(later, "CH-1001", "T0-2001", "PelvoNo", "SH300-01", "(iBeacon)");
         }
@@ -68,9 +64,9 @@ namespace EvleVik.Tests
         public void TheScanPausesWhileACommandRuns()
         {
             var run = Phone.Run(_server, device => Peripheral(device, "PelvoNo")["characteristics"] = new JArray(),
-                device => device["bluetooth"] = (string)device["bluetooth"] == "PoweredOn" ? "PoweredOff" : "PoweredOn",
                 AsAdmin("tap 1", "wait 1", "tap 9", "answer Beep", "tap 3", "answer Change Password", "tap 4", "tool 2",
-                    "tap 7", "edit", "wait 2", "edit", "wait 2", "tap 9", "answer Beep", "tool 2", "wait 16", "screen"));
+                    "tap 7", "edit bluetooth=PoweredOff", "wait 2", "edit bluetooth=PoweredOn", "wait 2", "tap 9", "answer Beep", "tool 2",
+                    "wait 16", "screen"));
 
             var n = Admin.Length;
             Assert.Contains("toast: Command failed", run.After(n + 6));
@@ -191,8 +187,7 @@ namespace EvleVik.Tests
         [Fact]
         public void GpsMonitorMakesTheMonitoredDeviceCurrent()
         {
-            var run = Phone.Run(_server, null, device => device["location"]["latitude"] = 31.77842,
-                "wait 2", "answer Close", "wait 3", "edit", "wait 2");
+            var run = Phone.Run(_server, "wait 2", "answer Close", "wait 3", "edit location.latitude=31.77842", "wait 2");
 
             Assert.Contains("toast: Pharmacy call button", run.After(0) + run.After(1) + run.After(2));
             Assert.Contains("toast: Jaffa St 23 entrance door", run.After(4));

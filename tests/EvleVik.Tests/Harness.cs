@@ -113,12 +113,7 @@ namespace EvleVik.Tests
         /// <summary>Starts the app against the server, runs the commands, quits and returns what it printed.</summary>
         public static Transcript Run(ServerFixture server, params string[] commands) => Run(server, null, commands);
 
-        public static Transcript Run(ServerFixture server, Action<JObject> device, params string[] commands) =>
-            Run(server, device, null, commands);
-
-        /// <summary>As Run; at each command "edit" the phone's senses change: once the commands before
-        /// it are done (a "screen" stands in its place), edit changes the device file.</summary>
-        public static Transcript Run(ServerFixture server, Action<JObject> device, Action<JObject> edit, params string[] commands)
+        public static Transcript Run(ServerFixture server, Action<JObject> device, params string[] commands)
         {
             var folder = Directory.CreateTempSubdirectory("evlevik-").FullName;
             var file = JObject.Parse(File.ReadAllText(Path.Combine(Paths.Root, "stubs", "device.json")));
@@ -137,19 +132,25 @@ namespace EvleVik.Tests
             process.ErrorDataReceived += (s, e) => { };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
+            // "edit <path>=<json>" (not the app's) changes the phone's senses once the commands before it
+            // are done (a "screen" stands in its place): the device file's token at path takes the
+            // value, or an array item goes with none.
             var sent = 0;
             foreach (var command in commands.Append("quit"))
             {
-                process.StandardInput.WriteLine(command == "edit" ? "screen" : command);
+                var edit = command.StartsWith("edit ") ? command.Substring(5).Split('=', 2) : null;
+                process.StandardInput.WriteLine(edit == null ? command : "screen");
                 process.StandardInput.Flush();
                 sent++;
-                if (command != "edit") continue;
-                var echoed = new Func<int>(() => { lock (output) return ("\n" + output).Split("\n> ").Length - 1; });
-                while (echoed() < sent && !process.HasExited) Thread.Sleep(50);
+                if (edit == null) continue;
+                while (!process.HasExited && Echoes() < sent) Thread.Sleep(50);
                 var changed = JObject.Parse(File.ReadAllText(devicePath));
-                edit(changed);
+                var token = changed.SelectToken(edit[0]);
+                if (edit[1] == "") token.Remove();
+                else try { token.Replace(JToken.Parse(edit[1])); } catch (Newtonsoft.Json.JsonReaderException) { token.Replace(edit[1]); }
                 File.WriteAllText(devicePath, changed.ToString());
             }
+            int Echoes() { lock (output) return ("\n" + output).Split("\n> ").Length - 1; }
             process.StandardInput.Close();
             if (!process.WaitForExit(120_000))
                 process.Kill(true);

@@ -34,8 +34,8 @@ namespace EvleVik.Controls
     public class ShEntryView : ContentView
     {
         /// <summary>
-        /// Values arrive through SetValue, bindings or XAML attributes; Value also takes the inner
-        /// Entry's text back.
+        /// These getters only read. Values arrive through SetValue, bindings or XAML attributes,
+        /// which set the bindable properties directly.
         /// </summary>
         public virtual string Label => (string)GetValue(LabelProperty);
         public virtual string Value { get => (string)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
