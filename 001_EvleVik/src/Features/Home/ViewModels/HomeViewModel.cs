@@ -637,8 +637,8 @@ namespace EvleVik.Features.Home.ViewModels
 
         /// <summary>
         /// Visibility flags and the current device may have changed on other pages, so they and the
-        /// button descriptions are refreshed each time the page appears. A failed notification permission request is only reported to crash
-        /// tracking.
+        /// button descriptions are refreshed each time the page appears. A failed notification
+        /// permission request is only reported to crash tracking.
         /// </summary>
         public override async void OnViewAppearing()
         {
