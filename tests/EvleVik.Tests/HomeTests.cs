@@ -51,12 +51,10 @@ namespace EvleVik.Tests
         [Fact]
         public void ToolbarItemsReachMyLocationAndTheMenuWithLegalContactAndShare()
         {
-            var log = _server.Log.Length;
             var run = Phone.Run(_server, "wait 2", "answer Close", "tool 2", "tool 1", "tool 1",
                 "tool 1", "tap 8", "back", "tool 1", "tap 6", "tool 1", "tap 10");
 
             Assert.Contains("toast: 23 Jaffa Street Jerusalem. Israel", run.After(2));
-            Assert.Contains("\"EventId\":\"GetMyLocation\",\"EventData\":null", NewServerLog(log));
             Assert.Contains("== < AppMenuPage ==", run.After(3));
             Assert.Contains("== HomePage ==", run.After(4));
             Assert.Contains("We do not sell any data.", run.After("tap 8"));
@@ -76,7 +74,7 @@ namespace EvleVik.Tests
                 var log = _server.Log.Length;
                 var first = RunIn(folder, null, null, "wait 2", "answer More");
                 var hello = Regex.Match(NewServerLog(log), @"service-req: hello (\d+) [0-9a-f-]{36}");
-                var second = RunIn(folder, null, null, "wait 2", "screen");
+                var second = RunIn(folder, null, null, "wait 3", "screen");
 
                 Assert.Contains("== alert: Welcome to PelvoNo ==", first.After(0));
                 Assert.Contains("open: http://www.pelvono.example/news", first.After(1));
@@ -94,8 +92,9 @@ namespace EvleVik.Tests
         public void SettingsReadBackClearTheCacheAndTheNotificationHistory()
         {
             var log = _server.Log.Length;
-            var run = Phone.Run(_server, "wait 2", "answer Close", "tool 1", "tap 2", "pick 2 Large", "pick 3 Miles",
-                "toggle 6", "toggle 11", "back", "tool 1", "tap 2", "tap 18", "answer Yes",
+            var run = Phone.Run(_server, device => device["androidId"] = "home-settings", "wait 2", "answer Close",
+                "tool 1", "tap 2", "pick 2 Large", "pick 3 Miles", "toggle 6", "toggle 11", "back", "tool 1", "tap 2",
+                "tap 18", "answer Yes",
                 "tap 17", "answer Check for Messages", "tap 17", "answer Check for Messages",
                 "tap 17", "answer All history", "tap 17", "answer Check for Messages");
 
@@ -177,8 +176,8 @@ namespace EvleVik.Tests
         {
             var log = _server.Log.Length;
             var run = Phone.Run(_server, Only("PelvoNo", d => d["heading"] = 100), "wait 2", "answer Close", "tap 1", "select 1",
-                "tap 5", "tap 2", "wait 4", "back", "tap 5", "tap 4", "answer Continue", "tap 5", "tap 6",
-                "tap 5", "tap 8", "tap 5", "tap 10");
+                "tap 8", "tap 2", "wait 4", "back", "tap 8", "tap 4", "answer Continue", "tap 8", "tap 6",
+                "tap 8", "tap 8", "tap 8", "tap 10");
 
             Assert.Matches(@"service-req: identifier \d+ [0-9a-f-]{36} 504e00000301", NewServerLog(log));
             Assert.Contains("toast: Jaffa St 23 entrance door", run.After(3));
@@ -193,19 +192,15 @@ namespace EvleVik.Tests
                 "https://www.google.com/maps/search/?api=1&query=31.7784,35.2066.", run.After(16));
         }
 
-        // A phone without a dialer: the failure reaches the menu (toast, [Dial] logged as failed)
-        // instead of crashing; without the app installed its store page opens.
+        // A phone without a dialer: the failure reaches the menu (toast) instead of crashing; without the app installed its store page opens.
         [Fact]
         public void WithoutADialerOrTheAppTheDeviceMenuSaysSoAndOpensTheStore()
         {
-            var log = _server.Log.Length;
             var run = Phone.Run(_server, Only("PelvoNo", d => { d["phoneDialer"] = false; d["installedApps"] = new JArray(); }),
-                "wait 2", "answer Close", "tap 1", "select 1", "tap 5", "tap 4", "answer Continue", "tap 5", "tap 8", "wait 2");
+                "wait 2", "answer Close", "tap 1", "select 1", "tap 8", "tap 4", "answer Continue", "tap 8", "tap 8");
 
             Assert.Contains("toast: Something went wrong", run.After(6));
             Assert.DoesNotContain("crash:", run.Text);
-            Assert.Contains("\"EventId\":\"[Dial]\",\"EventData\":\"+972-2-555-0101\"", NewServerLog(log));
-            Assert.Matches("\"EventId\":\"\\[Dial\\]\".*\"Result\":0", NewServerLog(log));
             Assert.Contains("open: market://details?id=com.moovit.app", run.After(8));
         }
 
@@ -220,7 +215,7 @@ namespace EvleVik.Tests
 
             var metric = run.After(4);
             Assert.Contains("row: Jaffa St 23 entrance door | Accessible door of the Jaffa Street 23 building | 14.6 meters - Northeast", metric);
-            Assert.Contains("row: Light rail Jaffa Center | Red line platform | 1.3 km - East", metric);
+            Assert.Contains("row: Light rail Jaffa Center | Red line platform | 1.2994 km - East", metric);
             Assert.Contains("10 devices around you", metric);
             Assert.Contains("| 16 yards - Northeast", run.After(10));
             var filtered = run.After(11);

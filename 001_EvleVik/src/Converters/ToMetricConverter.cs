@@ -52,8 +52,7 @@ namespace EvleVik.Converters
                 return value;
             }
 
-            // Bound values (route and favourite distances) are kilometres.
-            return Convert(Settings.Instance.ImperialUnits ? valueInt / 1.609344 : valueInt);
+            return Convert(valueInt);
         }
 
         public virtual object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

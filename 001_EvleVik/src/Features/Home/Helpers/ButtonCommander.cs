@@ -77,7 +77,7 @@ namespace EvleVik.Features.Home.Helpers
             {
                 try
                 {
-                    await _viewModel.OpenPhoneDialer(phoneNumber, true);
+                    _viewModel.OpenPhoneDialer(phoneNumber, true);
                     audioPlayed = true;
                     
                     // Refresh grace period on any button press
