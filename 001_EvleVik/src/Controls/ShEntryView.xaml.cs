@@ -38,7 +38,7 @@ namespace EvleVik.Controls
         /// which set the bindable properties directly.
         /// </summary>
         public virtual string Label => (string)GetValue(LabelProperty);
-        public virtual string Value => (string)GetValue(ValueProperty);
+        public virtual string Value { get => (string)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
         public virtual Keyboard Keyboard => (Keyboard)GetValue(KeyboardProperty);
         public virtual int MaxLength => (int)GetValue(MaxLengthProperty);
         public virtual bool IsReadOnly => (bool)GetValue(IsReadOnlyProperty);

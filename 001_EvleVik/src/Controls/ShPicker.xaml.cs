@@ -60,6 +60,7 @@ namespace EvleVik.Controls
         public virtual object SelectedItem
         {
             get { return GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
         }
 
         /// <summary>

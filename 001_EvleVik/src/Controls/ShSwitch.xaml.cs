@@ -35,7 +35,7 @@ namespace EvleVik.Controls
 
         public virtual string FaIcon => (string) GetValue(FaIconProperty);
 
-        public virtual bool Value => (bool) GetValue(ValueProperty);
+        public virtual bool Value { get => (bool) GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
 
         public ShSwitch()
         {
