@@ -115,7 +115,7 @@ namespace EvleVik.ViewModels
             set
             {
                 if (SetProperty(ref _technicianMode, value))
-                    RaisePropertyChanged(nameof(DeviceViewTitle));
+                    RaisePropertyChanged(nameof(Title));
             }
         }
 
@@ -126,7 +126,7 @@ namespace EvleVik.ViewModels
             {
                 if (SetProperty(ref _deviceDto, value))
                 {
-                    RaisePropertyChanged(nameof(DeviceViewTitle));
+                    RaisePropertyChanged(nameof(Title));
                     RaisePropertyChanged(nameof(NumOfPointsOfInterest));
                 }
             }

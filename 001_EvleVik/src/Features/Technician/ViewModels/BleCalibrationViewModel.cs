@@ -174,6 +174,7 @@ namespace EvleVik.Features.Technician.ViewModels
         {
             IsBusy = true;
             _distance = distance;
+            RaisePropertyChanged(nameof(Distance));
             // Readings left over from an earlier capture are cleared so they never mix into the
             // new one.
             _captures.Clear();
@@ -205,6 +206,7 @@ namespace EvleVik.Features.Technician.ViewModels
                 // samples -60 and -63 give a median of -61.5, which is stored as -61.
                 _medianFilter = (int)Analyzer.Median(_captures);
                 _modeFilter = Analyzer.Mode(_captures);
+                RaiseReadings();
                 // The capture ends itself once the target beacon has delivered Samples readings,
                 // for example 25 for Kontakt devices. Then StopCapturing(true) turns the readings
                 // into a saved entry.
@@ -335,7 +337,15 @@ namespace EvleVik.Features.Technician.ViewModels
             _modeFilter = null;
             _captures.Clear();
             RaisePropertyChanged(nameof(CaptureStatus));
+            RaiseReadings();
             IsBusy = false;
+        }
+
+        private void RaiseReadings()
+        {
+            RaisePropertyChanged(nameof(Rssi));
+            RaisePropertyChanged(nameof(MedianFilter));
+            RaisePropertyChanged(nameof(ModeFilter));
         }
     }
 }

@@ -199,6 +199,10 @@ namespace EvleVik.Features.Technician.ViewModels
                 await DisplayActionSheetAsync(
                     SelectStationTitle, actionSheetButtons.ToArray());
             }
+            catch (Exception e)
+            {
+                HandleLongTaskException(e, true);
+            }
             finally
             {
                 IsBusy = false;

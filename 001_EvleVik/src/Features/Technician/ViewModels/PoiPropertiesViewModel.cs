@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using EvleVik.Controls;
 using EvleVik.Extensions;
 using SH.Shared.Dto;
@@ -126,28 +127,25 @@ namespace EvleVik.Features.Technician.ViewModels
                 // accepting deletes it.
                 if (PointOfInterestParameter.Id == 0)
                 {
-                    // Values are sent as strings under the DTO member names. Azimuth and distance
-                    // use the current culture's ToString format.
+                    // Values are sent as strings under the DTO member names, numbers in the
+                    // invariant culture.
                     var queryParameters = new List<KeyValuePair<string, string>>
                     {
                         new KeyValuePair<string, string>(nameof(PointOfInterestParameter.DeviceId), PointOfInterestParameter.DeviceId.ToString()),
                         new KeyValuePair<string, string>(nameof(PointOfInterestParameter.Poi.ShortDescription), PointOfInterestParameter.Poi.ShortDescription),
                         new KeyValuePair<string, string>(nameof(PointOfInterestParameter.Poi.LongDescription), PointOfInterestParameter.Poi.LongDescription),
-                        new KeyValuePair<string, string>(nameof(PointOfInterestParameter.Azimuth), PointOfInterestParameter.Azimuth.ToString()),
-                        new KeyValuePair<string, string>(nameof(PointOfInterestParameter.Distance), PointOfInterestParameter.Distance.ToString())
+                        new KeyValuePair<string, string>(nameof(PointOfInterestParameter.Azimuth), PointOfInterestParameter.Azimuth?.ToString(CultureInfo.InvariantCulture)),
+                        new KeyValuePair<string, string>(nameof(PointOfInterestParameter.Distance), PointOfInterestParameter.Distance?.ToString(CultureInfo.InvariantCulture))
                     };
                     await TechnicianService.InsertPoiAsync(TechnicianSession, queryParameters);
                 }
                 else
                 {
                     var result = await PageDialogService.DisplayAlertAsync("Delete Point of Interest", "Are you sure you want to delete this Point of Interest?", "Yes", "No");
-                    if (result)
-                    {
-                        await TechnicianService.DeletePoiAsync(TechnicianSession, PointOfInterestParameter.Id);
-                    }
+                    if (!result)
+                        return;
+                    await TechnicianService.DeletePoiAsync(TechnicianSession, PointOfInterestParameter.Id);
                 }
-                // This runs even when the user answered "No" to the delete prompt, so declining
-                // still counts as saved and still navigates away.
                 ChangesSaved();
                 // The device is reloaded after the save so the compass receives the current point
                 // list, including the insertion or deletion just made.

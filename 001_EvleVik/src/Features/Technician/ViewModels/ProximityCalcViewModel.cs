@@ -267,11 +267,10 @@ public class ProximityCalcViewModel :  ShBaseViewModel, IIAutoInitialize
                 {
                     if (!string.Equals(device.Identifier, DeviceIdentifierParameter)) { return; }
 
-                    // Rssi has no setter that notifies, so bindings to it are not refreshed here;
-                    // only the four properties below are raised.
                     _rssi = device.Rssi;
                     _rssiSample = device.RssiAnalyzer.CurrentRssiSample;
                         
+                    RaisePropertyChanged(nameof(Rssi));
                     RaisePropertyChanged(nameof(FilteredRssi));
                     RaisePropertyChanged(nameof(MovingAverage));
                     RaisePropertyChanged(nameof(LastSeen));

@@ -51,7 +51,7 @@ namespace EvleVik.Features.Technician.ViewModels
       // Only visible items are listed, so the command receives just these entries.
       _menuItems = DeviceMenuItems.Where(item => item.IsVisible).ToList();
 
-      // Exceptions are written to the console and then rethrown rather than swallowed.
+      // Exceptions are written to the console and reported, not rethrown from the async command.
       _itemSelectedCommand = new DelegateCommand<XfMenuItem>(async menuItem =>
       {
         try
@@ -61,7 +61,7 @@ namespace EvleVik.Features.Technician.ViewModels
         catch (Exception ex)
         {
           Console.WriteLine(ex);
-          throw;
+          HandleException(ex);
         }
       });
     }

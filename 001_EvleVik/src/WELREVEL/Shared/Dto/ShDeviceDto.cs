@@ -112,7 +112,10 @@ namespace SH.Shared.Dto
         /// enum value rather than None.
         /// </summary>
         public virtual DeviceUsage Usage
-            => DevUsage is null ? DeviceUsage.None : (DeviceUsage)DevUsage;
+        {
+            get => DevUsage is null ? DeviceUsage.None : (DeviceUsage)DevUsage;
+            set => DevUsage = (int)value;
+        }
 
         public static DeviceUsage JerusalemLightRailStation { get; } = DeviceUsage.JerusalemLightRailStation;
 
