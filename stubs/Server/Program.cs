@@ -264,7 +264,7 @@ T.MapPut("/device-proximity-params/{devId:int}", async (HttpContext c, int devId
         if (f.ContainsKey("Identifier") && !string.Equals(f["Identifier"], d["Identifier"]?.ToString(), StringComparison.OrdinalIgnoreCase))
             return Store.Fail($"Device {devId} does not have identifier {f["Identifier"]}");
         if (!Store.TryNum(f["TxPower"], out var tx) || !Store.TryNum(f["SignalPropagationConstant"], out var spc)) return Store.Fail("TxPower and SignalPropagationConstant are required numbers");
-        d["ProximityParams"] = new JsonObject { ["TxPower"] = tx, ["SignalPropagationConstant"] = spc };
+        d["DevAddressNotes"] = new JsonObject { ["TxPower"] = tx, ["SignalPropagationConstant"] = spc }.ToJsonString(); // the client reads them back from there
         Console.WriteLine($"technician: device {devId} proximity TxPower={tx.ToString(CultureInfo.InvariantCulture)} N={spc.ToString(CultureInfo.InvariantCulture)}");
         return Store.Ok();
     });
@@ -434,7 +434,7 @@ namespace EvleVik.Server
             ["HResult"] = -2146233088, ["Source"] = "EvleVik.Server", ["WatsonBuckets"] = null
         }.ToJsonString(JsonOpts), "application/json; charset=utf-8", statusCode: status);
         public static bool TryNum(string s, out double v) =>
-            double.TryParse((s ?? "").Trim().Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out v);
+            double.TryParse((s ?? "").Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out v);
         public static bool Bool(string s) => bool.TryParse(s, out var b) && b;
         public static int I(JsonObject o, string k) => o[k] is JsonValue v && v.TryGetValue<int>(out var i) ? i : int.TryParse(o[k]?.ToString(), out i) ? i : 0;
         public static double? D(JsonObject o, string k) => o[k] is JsonValue v && v.TryGetValue<double>(out var d) ? d : null;
@@ -491,7 +491,7 @@ namespace EvleVik.Server
             .Select(d => (d, m: (d["ClusterMemberOf"] as JsonArray ?? []).FirstOrDefault(m => I(m.AsObject(), "ClusterMaster") == master)))
             .Where(x => x.m != null).OrderBy(x => I(x.m.AsObject(), "OrderIndex")).Select(x => x.d);
 
-        static readonly string[] Own = ["Buttons", "Pois", "ClusterMemberOf", "ProximityParams"];
+        static readonly string[] Own = ["Buttons", "Pois", "ClusterMemberOf"];
 
         /// <summary>ShDeviceDto as the client reads it: buttons with absolute audio URLs, POIs and cluster masters expanded.</summary>
         public JsonObject Dto(JsonObject d, HttpRequest req, bool expand = true)
@@ -560,14 +560,19 @@ namespace EvleVik.Server
                 foreach (var k in new[] { "ShortDescription", "LongDescription", "Phone" }.Where(f.ContainsKey)) b[k] = f[k].ToString();
                 var lang = f["LangNameEnglish"].ToString() is { Length: > 0 } l ? l : "English";
                 if (b["Audios"] is not JsonArray audios) b["Audios"] = audios = new JsonArray();
-                var audio = audios.FirstOrDefault(a => string.Equals(a["LangNameEnglish"]?.ToString(), lang, StringComparison.OrdinalIgnoreCase))?.AsObject();
-                if (audio == null) audios.Add(audio = new JsonObject { ["DdaUrl"] = "", ["LangNameEnglish"] = lang });
-                audio["DdaMessage"] = f["DdaMessage"].ToString();
-                if (bytes != null)
+                var tts = f["DdaMessage"].ToString();
+                if (bytes != null || tts.Length > 0) // a new file or spoken text replaces the language's audio; neither keeps it
                 {
-                    var name = $"uploads/{b["DevdId"]}-{lang.ToLowerInvariant()}-{Uploads.Count + 1}{Path.GetExtension(file.FileName.Trim('"')) switch { { Length: > 0 } e => e, _ => ".mp3" }}";
-                    Uploads[name] = bytes;
-                    audio["DdaUrl"] = "audio/" + name;
+                    var audio = audios.FirstOrDefault(a => string.Equals(a["LangNameEnglish"]?.ToString(), lang, StringComparison.OrdinalIgnoreCase))?.AsObject();
+                    if (audio == null) audios.Add(audio = new JsonObject { ["LangNameEnglish"] = lang });
+                    audio["DdaMessage"] = tts;
+                    audio["DdaUrl"] = "";
+                    if (bytes != null)
+                    {
+                        var name = $"uploads/{b["DevdId"]}-{lang.ToLowerInvariant()}-{Uploads.Count + 1}{Path.GetExtension(file.FileName.Trim('"')) switch { { Length: > 0 } e => e, _ => ".mp3" }}";
+                        Uploads[name] = bytes;
+                        audio["DdaUrl"] = "audio/" + name;
+                    }
                 }
                 Console.WriteLine($"technician: button {b["DevdId"]} (index {buttonId?.ToString() ?? "-"}) of device {devId} {(devdId == null ? "created" : "updated")}{(bytes != null ? $", audio {bytes.Length} bytes" : "")}");
                 return Ok();
