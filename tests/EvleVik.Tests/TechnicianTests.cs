@@ -159,7 +159,7 @@ namespace EvleVik.Tests
 
             var calc = run.After("screen");
             Assert.Contains("entry: \"-59\"", calc);
-            Assert.Contains("Rssi:\n-55.0000", calc);
+            Assert.Contains("\nRssi:\n-55.0000", calc);
             Assert.Contains("0.631 meters", calc);
             Assert.Contains("1.000 meters", run.After("tap 2"));
             Assert.Contains("device 120 proximity TxPower=-55 N=2", _server.Log);
