@@ -97,15 +97,15 @@ namespace EvleVik.Tests
         [Fact]
         public void HomeButtonsPlayDialAndCommandTheCurrentDevice()
         {
-            var run = Phone.Run(_server, "wait 2", "answer Close", "wait 2", "tap 2", "answer Continue", "tap 4", "wait 1", "tap 5");
+            var run = Phone.Run(_server, "wait 2", "answer Close", "wait 2", "tap 2", "answer Continue", "wait 2", "tap 4", "wait 1", "tap 5");
 
             var button1 = run.After(3);
             Assert.Contains("playing ", button1);
-            Assert.Contains("BLE write CH-1001 7c6b5200-a007-b001-c003-0709147c6b52 d20402", button1 + run.After(4));
             Assert.Contains("== alert: Leaving PelvoNo ==", button1);
             Assert.Contains("open: tel:+972-2-555-0102", run.After(4));
-            Assert.Contains("BLE write CH-1001 7c6b5200-a007-b001-c003-0709147c6b52 d204010000000a", run.After(5) + run.After(6));
-            Assert.Contains("toast: Button command is empty", run.After(7));
+            Assert.Contains("BLE write CH-1001 7c6b5200-a007-b001-c003-0709147c6b52 d20402", run.After(4) + run.After(5));
+            Assert.Contains("BLE write CH-1001 7c6b5200-a007-b001-c003-0709147c6b52 d204010000000a", run.After(6) + run.After(7));
+            Assert.Contains("toast: Button command is empty", run.After(8));
         }
 
         // A CallHear whose name marks a password: button 2 goes to PasswordPage, whose Done sends the

@@ -86,8 +86,8 @@ namespace EvleVik.Tests
         {
             var driver = Task.Run(() => Phone.Run(_server, Then(Admin("admin"), "tool 2", "answer @BETA: Bus Driver Console",
                 "wait 20", "screen", "tap 4", "wait 2")));
-            var riding = Then(Then(new[] { "wait 5" }, Home), "tap 1", "wait 1", "select 7", "tap 6", "answer Yes")
-                .Concat(Admin("admin").Skip(Home.Length)).Concat(new[] { "tap 9", "wait 1", "select 3", "wait 1",
+            var riding = Then(Then(new[] { "wait 5" }, Home), "tap 1", "wait 1", "select 7", "tap 5", "answer Yes")
+                .Concat(Admin("admin").Skip(Home.Length)).Concat(new[] { "tap 8", "wait 1", "select 3", "wait 1",
                 "longpress 3", "answer [Booking]", "wait 16" }).ToArray();
             var rider = Phone.Run(_server, OnTheBus, riding);
             var console = (await driver).After("screen");
