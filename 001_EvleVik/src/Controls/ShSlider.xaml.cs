@@ -45,7 +45,7 @@ namespace EvleVik.Controls
         /// <value>
         /// The value.
         /// </value>
-        public virtual double Value => (double)GetValue(ValueProperty);
+        public virtual double Value { get => (double)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
 
         /// <summary>
         /// Gets the minimum.
