@@ -77,7 +77,7 @@ namespace EvleVik.Features.Home.Helpers
             {
                 try
                 {
-                    _viewModel.OpenPhoneDialer(phoneNumber, true);
+                    await _viewModel.OpenPhoneDialer(phoneNumber, true);
                     audioPlayed = true;
                     
                     // Refresh grace period on any button press

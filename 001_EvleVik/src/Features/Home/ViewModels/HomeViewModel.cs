@@ -364,7 +364,7 @@ namespace EvleVik.Features.Home.ViewModels
                     // still fall through to the empty-command toast.
                     try
                     {
-                        OpenPhoneDialer(phoneNumber, true);
+                        await OpenPhoneDialer(phoneNumber, true);
                         playAudio = true;
                         ShDevice.Current.RefreshGracePeriodOnButtonPressed();
                     }
