@@ -65,7 +65,7 @@ namespace EvleVik.Tests
         {
             var run = Phone.Run(_server, device => Peripheral(device, "PelvoNo")["characteristics"] = new JArray(),
                 AsAdmin("tap 1", "wait 1", "tap 9", "answer Beep", "tap 3", "answer Change Password", "tap 4", "tool 2",
-                    "tap 7", "edit bluetooth=PoweredOff", "wait 2", "edit bluetooth=PoweredOn", "wait 2", "tap 9", "answer Beep", "tool 2",
+                    "tap 7", "edit bluetooth=PoweredOff", "wait 2", "edit bluetooth=PoweredOn", "wait 4", "tap 9", "answer Beep", "tool 2",
                     "wait 16", "screen"));
 
             var n = Admin.Length;
