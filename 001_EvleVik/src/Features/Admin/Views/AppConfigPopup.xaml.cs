@@ -1,5 +1,7 @@
 using Prism.Commands;
+using Prism.Logging;
 using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -13,6 +15,11 @@ namespace EvleVik.Features.Admin.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AppConfigPopup : PopupPage
     {
+        /// <summary>
+        /// Layout comes from the paired XAML file, compiled at build time.
+        /// Popup view; InitializeComponent must run first so XAML-declared controls exist before
+        /// any use.
+        /// </summary>
         public AppConfigPopup()
         {
             // Must run first; named elements from the XAML are null before it.
