@@ -169,12 +169,6 @@ namespace GoogleApi
             return new Duration { Value = seconds, Text = text };
         }
 
-        internal static double Meters(Coordinate a, Coordinate b)
-        {
-            double R(double d) => d * Math.PI / 180;
-            var h = Math.Pow(Math.Sin(R(b.Latitude - a.Latitude) / 2), 2)
-                    + Math.Cos(R(a.Latitude)) * Math.Cos(R(b.Latitude)) * Math.Pow(Math.Sin(R(b.Longitude - a.Longitude) / 2), 2);
-            return 2 * 6371008.8 * Math.Asin(Math.Min(1, Math.Sqrt(h)));
-        }
+        internal static double Meters(Coordinate a, Coordinate b) => Stubs.Geo.Meters(a.Latitude, a.Longitude, b.Latitude, b.Longitude);
     }
 }

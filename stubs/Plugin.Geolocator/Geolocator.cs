@@ -210,12 +210,6 @@ namespace Plugin.Geolocator
             };
         }
 
-        static double Meters(Position a, Position b)
-        {
-            double R(double d) => d * Math.PI / 180;
-            var h = Math.Pow(Math.Sin(R(b.Latitude - a.Latitude) / 2), 2)
-                    + Math.Cos(R(a.Latitude)) * Math.Cos(R(b.Latitude)) * Math.Pow(Math.Sin(R(b.Longitude - a.Longitude) / 2), 2);
-            return 2 * 6371008.8 * Math.Asin(Math.Min(1, Math.Sqrt(h)));
-        }
+        static double Meters(Position a, Position b) => Geo.Meters(a.Latitude, a.Longitude, b.Latitude, b.Longitude);
     }
 }

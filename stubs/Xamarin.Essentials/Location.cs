@@ -37,17 +37,12 @@ namespace Xamarin.Essentials
         public bool IsFromMockProvider { get; set; }
         public AltitudeReferenceSystem AltitudeReferenceSystem { get; set; }
 
-        /// <summary>Great-circle (haversine) distance on a sphere of radius 6371 km.</summary>
+        /// <summary>Great-circle (haversine) distance, as the other stand-ins measure it.</summary>
         public static double CalculateDistance(Location locationStart, Location locationEnd, DistanceUnits units)
         {
             if (locationStart == null) throw new ArgumentNullException(nameof(locationStart));
             if (locationEnd == null) throw new ArgumentNullException(nameof(locationEnd));
-            double Rad(double degrees) => degrees * Math.PI / 180.0;
-            var dLat = Rad(locationEnd.Latitude - locationStart.Latitude);
-            var dLon = Rad(locationEnd.Longitude - locationStart.Longitude);
-            var a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) +
-                    Math.Cos(Rad(locationStart.Latitude)) * Math.Cos(Rad(locationEnd.Latitude)) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
-            var km = 6371.0 * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
+            var km = Geo.Meters(locationStart.Latitude, locationStart.Longitude, locationEnd.Latitude, locationEnd.Longitude) / 1000;
             return units == DistanceUnits.Miles ? km / 1.609344 : km;
         }
     }

@@ -34,8 +34,8 @@ namespace EvleVik.Controls
     public class ShEntryView : ContentView
     {
         /// <summary>
-        /// These getters only read. Values arrive through SetValue, bindings or XAML attributes,
-        /// which set the bindable properties directly.
+        /// Values arrive through SetValue, bindings or XAML attributes; Value also takes the inner
+        /// Entry's text back.
         /// </summary>
         public virtual string Label => (string)GetValue(LabelProperty);
         public virtual string Value { get => (string)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
