@@ -13,6 +13,7 @@ using Humanizer;
 using Humanizer.Configuration;
 using Humanizer.DateTimeHumanizeStrategy;
 using EvleVik.MonkeyCache.FileStore;
+using EvleVik.Models.Dto;
 using EvleVik.Features.Admin.ViewModels;
 using EvleVik.Features.Admin.Views;
 using EvleVik.Features.Cluster.ViewModels;
@@ -279,6 +280,8 @@ namespace EvleVik
             // AppCenter is started before the later steps so that failures in them can be reported
             // through Crashes.
             StartAppCenter();
+            // The first read loads the stored config and starts its refresh from the server.
+            _ = AppConfig.Instance;
 
             var service = ContainerProvider.Resolve<IShService>();
             try

@@ -1,7 +1,8 @@
 // Stand-in for GoogleApi's entry points (GoogleMaps.Directions, GoogleMaps.Geocode.AddressGeocode,
 // GooglePlaces.Search.TextSearch). Google's servers can't be had: answers come from the place list
-// places.json (embedded) — names and addresses matched word by word, straight-line distances, and
-// durations at a set speed per travel mode (driving 40 km/h, transit 25, bicycling 15, walking 5).
+// places.json (embedded) and the device file's "places" — names and addresses matched word by word,
+// straight-line distances, and durations at a set speed per travel mode (driving 40 km/h, transit 25,
+// bicycling 15, walking 5).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -61,14 +62,22 @@ namespace GoogleApi
     {
         class Place { public string Id, Name, Address; public Coordinate At; }
 
+        /// <summary>places.json, then the places the phone's geocoder knows (the device file's "places").</summary>
         static readonly Lazy<List<Place>> All = new Lazy<List<Place>>(() =>
         {
             using (var reader = new StreamReader(typeof(Places).Assembly.GetManifestResourceStream("GoogleApi.places.json")))
-                return JArray.Parse(reader.ReadToEnd()).Select((p, i) => new Place
+                return JArray.Parse(reader.ReadToEnd()).Select(p => new Place
                 {
-                    Id = "place-" + (i + 1), Name = (string)p["name"], Address = (string)p["address"],
+                    Name = (string)p["name"], Address = (string)p["address"],
                     At = new Coordinate((double)p["lat"], (double)p["lng"])
-                }).ToList();
+                }).Concat((Stubs.DeviceFile.Root["places"] as JArray ?? new JArray()).OfType<JObject>()
+                    .Where(p => p["latitude"] != null && p["longitude"] != null).Select(p => new Place
+                    {
+                        Name = (string)p["name"],
+                        Address = string.Join(", ", new[] { ((string)p["subThoroughfare"] + " " + (string)p["thoroughfare"]).Trim(),
+                            (string)p["locality"], (string)p["countryName"] }.Where(a => !string.IsNullOrEmpty(a))),
+                        At = new Coordinate((double)p["latitude"], (double)p["longitude"])
+                    })).Select((p, i) => { p.Id = "place-" + (i + 1); return p; }).ToList();
         });
 
         static readonly Regex LatLng = new Regex(@"^\s*(-?\d+(?:\.\d+)?)\s*,\s*(-?\d+(?:\.\d+)?)\s*$");

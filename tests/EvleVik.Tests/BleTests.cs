@@ -13,12 +13,8 @@ namespace EvleVik.Tests
 
         public BleTests(ServerFixture server) => _server = server;
 
-        // Developer options (8 taps on the logo), then the admin account typed in as a user types.
-        static readonly string[] Admin =
-        {
-            "wait 2", "answer Close", "tool 1", "tap 4", "tap 1", "tap 1", "tap 1", "tap 1", "tap 1", "tap 1", "tap 1", "tap 1",
-            "type 1 a", "wait 1", "type 1 admin", "type 2 1234", "back"
-        };
+        // HomePage after the start, as the administrator.
+        static readonly string[] Admin = new[] { "wait 2", "answer Close" }.Concat(Phone.BecomeAdmin("admin")).ToArray();
 
         static string[] AsAdmin(params string[] commands) => Admin.Concat(commands).ToArray();
 

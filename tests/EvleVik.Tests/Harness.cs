@@ -111,6 +111,11 @@ namespace EvleVik.Tests
 
     public static class Phone
     {
+        /// <summary>From HomePage: developer options (8 taps on Information's logo), then this account of the
+        /// server's admin list with its password, typed as a user types them.</summary>
+        public static string[] BecomeAdmin(string user) => new[] { "tool 1", "tap 4" }.Concat(Enumerable.Repeat("tap 1", 8))
+            .Concat(new[] { "type 1 " + user, "type 2 1234", "back" }).ToArray();
+
         /// <summary>Starts the app against the server, runs the commands, quits and returns what it printed.</summary>
         public static Transcript Run(ServerFixture server, params string[] commands) => Run(server, null, commands);
 

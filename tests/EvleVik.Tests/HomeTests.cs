@@ -47,7 +47,8 @@ namespace EvleVik.Tests
         string NewServerLog(int from) => _server.Log.Substring(from);
 
         // BaseContentPage's toolbar items: tools runs My Location (reverse-geocoded), navigation opens
-        // the app menu and goes back from it; the menu's Legal, Contact us and Share.
+        // the app menu and goes back from it; the menu's Legal, Contact us and Share, with the server's
+        // address and text though no account name was typed.
         [Fact]
         public void ToolbarItemsReachMyLocationAndTheMenuWithLegalContactAndShare()
         {
@@ -58,8 +59,8 @@ namespace EvleVik.Tests
             Assert.Contains("== < AppMenuPage ==", run.After(3));
             Assert.Contains("== HomePage ==", run.After(4));
             Assert.Contains("We do not sell any data.", run.After("tap 8"));
-            Assert.Contains("open: mailto:info@pelvono.example subject: PelvoNo application", run.After("tap 6"));
-            Assert.Contains("open: share: Check out PelvoNo.", run.After("tap 10"));
+            Assert.Contains("open: mailto:support@pelvono.example subject: PelvoNo application", run.After("tap 6"));
+            Assert.Contains("open: share: Get PelvoNo for free", run.After("tap 10"));
         }
 
         // The start: home/hello answers the message and the service request (its headers); a new
@@ -129,26 +130,27 @@ namespace EvleVik.Tests
             Assert.Contains("== HomePage ==", run.After(9));
         }
 
-        // Information: 8 quick taps on the logo unlock developer options and open Account; the admin
-        // name and password make an administrator, whose menu has App-Config: an edit is undone by
-        // Reload from the server, the transit button setting applies to HomePage; gender and year
-        // of birth are kept.
+        // Information shows the server's phone and the build date; 8 quick taps on the logo unlock
+        // developer options and open Account; the admin name and password make an administrator,
+        // whose menu has App-Config: an edit is undone by Reload from the server, the transit button
+        // setting applies to HomePage; gender and year of birth are kept.
         [Fact]
         public void EightTapsUnlockTheAccountWhoseAdminEditsTheAppConfig()
         {
             var taps = Enumerable.Repeat("tap 1", 8);
             var run = Phone.Run(_server, new[] { "wait 2", "answer Close", "tool 1", "tap 4" }.Concat(taps).Concat(new[]
             {
-                "type 1 adm", "wait 1", "type 1 admin", "type 2 1234", "pick 4 Female", "type 5 1980", "back",
+                "type 1 admin", "type 2 1234", "pick 4 Female", "type 5 1980", "back",
                 "tool 1", "tap 14", "type 2 25", "tap 1", "pick 6 Toolbar", "tap 12", "tap 4", "back", "tool 2"
             }).ToArray());
 
+            Assert.Matches(@"button: \+972-2-555-0100\n[\s\S]*Build Date:\n\d", run.After(3));
             Assert.Contains("toast: You are now 4 steps away from being administrator", run.After(7));
             Assert.Contains("== < AccountPage ==", run.After(11));
             Assert.Contains("switch Technician mode:: on", run.After("type 2 1234"));
-            Assert.Contains("button: App-Config", run.After(19));
+            Assert.Contains("button: App-Config", run.After(17));
             Assert.Contains("entry: \"25\"", run.After("type 2 25"));
-            Assert.Contains("[2] entry: \"18\"", run.After(22));
+            Assert.Contains("[2] entry: \"18\"", run.After(20));
             var account = run.After("tap 4");
             Assert.Contains("picker Select your gender: Female", account);
             Assert.Contains("entry: \"1980\"", account);
@@ -168,9 +170,10 @@ namespace EvleVik.Tests
             Assert.Contains("== HomePage ==", run.After(4));
         }
 
-        // Choosing a device looks it up by identifier; its menu: the compass (heading from the device
-        // file, the device's POI within the tolerance: beep and toast), dial, browse, its app and
-        // share with the address and location filled.
+        // The GPS-monitored PelvoNo alone is near but not current, so More devices counts it; choosing
+        // it leaves it out of the count and looks it up by identifier; its menu: the compass (heading
+        // from the device file, the device's POI within the tolerance: beep and toast), dial, browse,
+        // its app and share with the address and location filled.
         [Fact]
         public void AChosenDevicesMenuRunsCompassDialBrowseAppAndShare()
         {
@@ -180,7 +183,9 @@ namespace EvleVik.Tests
                 "tap 8", "tap 8", "tap 8", "tap 10");
 
             Assert.Matches(@"service-req: identifier \d+ [0-9a-f-]{36} 504e00000301", NewServerLog(log));
+            Assert.Contains("button: More devices (1)", run.After(1));
             Assert.Contains("toast: Jaffa St 23 entrance door", run.After(3));
+            Assert.Contains("button: More devices\n", run.After(3));
             var compass = run.After(5) + run.After(6);
             Assert.Contains("1 points of interest\nElevator\nEast, 15 meters\nEast\n100 °", compass);
             Assert.Contains("playing EvleVik.Resources.Sounds.beep-08b.mp3", compass);
@@ -205,7 +210,8 @@ namespace EvleVik.Tests
         }
 
         // Far devices: nearby from the server for the device file's location, in metres/km, then in
-        // yards after choosing miles; the search box filters; a tap offers directions in the map app.
+        // yards after choosing miles (the radius list at once in miles); the search box filters; a
+        // tap offers directions in the map app.
         [Fact]
         public void FarDevicesListNearbyInTheChosenUnitsFilterAndOfferDirections()
         {
@@ -217,6 +223,7 @@ namespace EvleVik.Tests
             Assert.Contains("row: Jaffa St 23 entrance door | Accessible door of the Jaffa Street 23 building | 14.6 meters - Northeast", metric);
             Assert.Contains("row: Light rail Jaffa Center | Red line platform | 1.2994 km - East", metric);
             Assert.Contains("10 devices around you", metric);
+            Assert.Contains("(0.25 Mile | 0.50 Mile | 1 Mile | 2 Mile", run.After(6));
             Assert.Contains("| 16 yards - Northeast", run.After(10));
             var filtered = run.After(11);
             Assert.Contains("1 devices around you", filtered);

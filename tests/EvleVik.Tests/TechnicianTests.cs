@@ -17,10 +17,8 @@ namespace EvleVik.Tests
 
         public TechnicianTests(ServerFixture server) => _server = server;
 
-        // The admin list arrives while the name is first typed, so the name is typed again.
         static string[] As(string user, params string[] then) =>
-            new[] { "wait 2", "answer Close", "tool 1", "tap 4" }.Concat(Enumerable.Repeat("tap 1", 8))
-                .Concat(new[] { "type 1 " + user, "wait 2", "type 1 x", "type 1 " + user, "type 2 1234", "back" }).Concat(then).ToArray();
+            new[] { "wait 2", "answer Close" }.Concat(Phone.BecomeAdmin(user)).Concat(then).ToArray();
 
         // More devices -> Near devices -> Try Me of the only peripheral -> a sheet entry.
         static string[] Near(string entry, params string[] then) =>

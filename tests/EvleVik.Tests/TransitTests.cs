@@ -18,8 +18,7 @@ namespace EvleVik.Tests
         static readonly string[] Home = { "wait 3", "answer Close", "wait 1" };
 
         // Developer options (8 logo taps on Information), then the account the server's config lists as admin.
-        static string[] Admin(string user) => Home.Concat(new[] { "tool 1", "tap 4" }).Concat(Enumerable.Repeat("tap 1", 8))
-            .Concat(new[] { "wait 1", $"type 1 {user}", "back", "tool 1", "tap 4", "type 2 1234", "back" }).ToArray();
+        static string[] Admin(string user) => Home.Concat(Phone.BecomeAdmin(user)).ToArray();
 
         static string[] Then(string[] first, params string[] more) => first.Concat(more).ToArray();
 
@@ -178,17 +177,19 @@ namespace EvleVik.Tests
         }
 
         // Favourite places in the local database: add with driving distance and time, rename (still so
-        // after a reload from the database), remove.
+        // after a reload from the database), remove; add the phone's current address.
         [Fact]
         public void FavouritePlacesAddRenameRemove()
         {
             var run = Phone.Run(_server, Then(Home, "tap 8", "tab 2", "tap 1", "type 1 Market", "tap 4", "answer Shuk",
-                "longpress 2", "answer Rename", "answer The Shuk", "tap 2", "back", "longpress 2", "answer Remove", "answer Yes"));
+                "longpress 2", "answer Rename", "answer The Shuk", "tap 2", "back", "longpress 2", "answer Remove", "answer Yes",
+                "tap 1", "tap 2", "tap 4", "answer Home"));
 
             Assert.Contains("row: Shuk | Agripas Street 90, Jerusalem, Israel | 894 meters | 1 minute", run.After("answer Shuk"));
-            Assert.Contains("== < MapPage ==", run.After("tap 2"));
+            Assert.Contains("== < MapPage ==", run.After(Home.Length + 9));
             Assert.Contains("row: The Shuk | Agripas Street 90", run.After("back"));
             Assert.Contains("You have no favorite places yet", run.After("answer Yes"));
+            Assert.Contains("row: Home | 23 Jaffa Street, Jerusalem, Israel | 0 meters", run.After("answer Home"));
         }
     }
 }

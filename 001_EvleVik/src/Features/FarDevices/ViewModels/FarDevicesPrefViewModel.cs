@@ -78,15 +78,17 @@ namespace EvleVik.Features.FarDevices.ViewModels
         {
             string unit = Settings.ImperialUnits ? "Mile" : "Km";
             // A new instance rather than clearing the old one, so the setter sees a different
-            // object and does not return early.
-            RadiusList = new XfPickerItemsSource();
+            // object and does not return early; it is filled before it is assigned, since the
+            // picker reads the items when RadiusList changes.
+            var radiusList = new XfPickerItemsSource();
             // Fractional values get their own labels because the F0 format below would round them.
             // In metric, 0.25 km reads as "250 Meters".
-            RadiusList.AddItem(Settings.ImperialUnits ? $"0.25 {unit}" : "250 Meters", 0.25);
-            RadiusList.AddItem(Settings.ImperialUnits ? $"0.50 {unit}" : "500 Meters", 0.50);
+            radiusList.AddItem(Settings.ImperialUnits ? $"0.25 {unit}" : "250 Meters", 0.25);
+            radiusList.AddItem(Settings.ImperialUnits ? $"0.50 {unit}" : "500 Meters", 0.50);
             double[] radiusArray = new double[] { 1, 2, 5, 10, 20, 50, 100 };
             foreach (var r in radiusArray)
-                RadiusList.AddItem($"{r:F0} {unit}", r);
+                radiusList.AddItem($"{r:F0} {unit}", r);
+            RadiusList = radiusList;
         }
         public static class MyStrings
         {

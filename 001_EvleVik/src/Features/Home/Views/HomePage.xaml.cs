@@ -79,8 +79,13 @@ namespace EvleVik.Features.Home.Views
             }
 
             // Refreshes the label and accessibility name on every change to the scanner's device
-            // list.
+            // list, and to the current device that the count leaves out.
             ViewModel.Scanner.Devices.CollectionChanged += (sender, args) => DevicesCollectionChanged();
+            ShDevice.Current.PropertyChanged += (sender, args) =>
+            {
+                if (args.PropertyName == nameof(ShDevice.IsNull) || args.PropertyName == nameof(ShDevice.DeviceDto))
+                    Device.BeginInvokeOnMainThread(DevicesCollectionChanged);
+            };
         }
 
         private void DevicesCollectionChanged()
@@ -90,7 +95,7 @@ namespace EvleVik.Features.Home.Views
                 // Counts scanned devices except the currently selected one, unless that one is
                 // virtual. For example, 3 scanned devices with a real current device gives 2.
                 var nearDevices = ViewModel.Scanner.Devices.Count -
-                    (ShDevice.Current != null && !(ShDevice.Current.DeviceDto?.IsVirtualDevice ?? false) ? 1 : 0);
+                    (!ShDevice.Current.IsNull && !(ShDevice.Current.DeviceDto?.IsVirtualDevice ?? false) ? 1 : 0);
 
                 // A count of zero or less shows the bare label with no number in brackets.
                 NearDevicesButton.Text = $"{Translator.MoreDevices}" +
