@@ -2,7 +2,9 @@
 // Xamarin.Essentials, Plugin.BluetoothLE, Shiny and the geolocator. It reads the device file,
 // stubs/device.json, or the file named by the environment variable EVLEVIK_DEVICE.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace Stubs
@@ -53,6 +55,10 @@ namespace Stubs
             var token = Root.SelectToken(path);
             return token == null || token.Type == JTokenType.Null ? defaultValue : token.ToObject<T>();
         }
+
+        /// <summary>The places of the list "places" that have a position (latitude and longitude).</summary>
+        public static IEnumerable<JObject> Places => (Root["places"] as JArray ?? new JArray()).OfType<JObject>()
+            .Where(p => p["latitude"] != null && p["longitude"] != null);
 
         /// <summary>The folder where the phone keeps the app's data (EVLEVIK_DATA, else beside the device file).</summary>
         public static string DataFolder

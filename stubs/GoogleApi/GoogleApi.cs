@@ -70,14 +70,13 @@ namespace GoogleApi
                 {
                     Name = (string)p["name"], Address = (string)p["address"],
                     At = new Coordinate((double)p["lat"], (double)p["lng"])
-                }).Concat((Stubs.DeviceFile.Root["places"] as JArray ?? new JArray()).OfType<JObject>()
-                    .Where(p => p["latitude"] != null && p["longitude"] != null).Select(p => new Place
-                    {
-                        Name = (string)p["name"],
-                        Address = string.Join(", ", new[] { ((string)p["subThoroughfare"] + " " + (string)p["thoroughfare"]).Trim(),
-                            (string)p["locality"], (string)p["countryName"] }.Where(a => !string.IsNullOrEmpty(a))),
-                        At = new Coordinate((double)p["latitude"], (double)p["longitude"])
-                    })).Select((p, i) => { p.Id = "place-" + (i + 1); return p; }).ToList();
+                }).Concat(Stubs.DeviceFile.Places.Select(p => new Place
+                {
+                    Name = (string)p["name"],
+                    Address = string.Join(", ", new[] { ((string)p["subThoroughfare"] + " " + (string)p["thoroughfare"]).Trim(),
+                        (string)p["locality"], (string)p["countryName"] }.Where(a => !string.IsNullOrEmpty(a))),
+                    At = new Coordinate((double)p["latitude"], (double)p["longitude"])
+                })).Select((p, i) => { p.Id = "place-" + (i + 1); return p; }).ToList();
         });
 
         static readonly Regex LatLng = new Regex(@"^\s*(-?\d+(?:\.\d+)?)\s*,\s*(-?\d+(?:\.\d+)?)\s*$");

@@ -106,8 +106,7 @@ namespace Xamarin.Essentials
         {
             if (location == null) throw new ArgumentNullException(nameof(location));
             var radius = DeviceFile.Get("geocodingRadiusKm", 50d);
-            var places = (DeviceFile.Root["places"] as JArray ?? new JArray()).OfType<JObject>()
-                .Where(p => p["latitude"] != null && p["longitude"] != null)
+            var places = DeviceFile.Places
                 .Select(p => (place: ToPlacemark(p),
                     km: Location.CalculateDistance(location, new Location((double)p["latitude"], (double)p["longitude"]), DistanceUnits.Kilometers)))
                 .Where(p => p.km <= radius)
