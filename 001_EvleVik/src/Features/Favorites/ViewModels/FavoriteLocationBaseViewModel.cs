@@ -109,7 +109,7 @@ namespace EvleVik.Features.Favorites.ViewModels
 
             // The route is summed in metres, so 12500 becomes 12.5 kilometres (miles with imperial
             // units, as the distance converter reads it).
-            favoriteLocation.DistanceToLocation = distance / (Settings.ImperialUnits ? 1609.344 : 1000d);
+            favoriteLocation.DistanceToLocation = Settings.KilometersOrMiles(distance);
             // The summed step durations are in seconds, so 1800 becomes a 30-minute TimeSpan.
             favoriteLocation.TimeToLocation = TimeSpan.FromSeconds(duration);
 

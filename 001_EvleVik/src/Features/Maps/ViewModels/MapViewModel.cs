@@ -456,8 +456,7 @@ namespace EvleVik.Features.Maps.ViewModels
             var distance = response.Routes.First().Legs.First().Steps.Sum(s => s.Distance.Value);
             var duration = response.Routes.First().Legs.First().Steps.Sum(s => s.Duration.Value);
 
-            // In the units the distance converter reads: kilometres, or miles with imperial units.
-            route.DistanceToLocation = distance / (Settings.ImperialUnits ? 1609.344 : 1000.0);
+            route.DistanceToLocation = Settings.KilometersOrMiles(distance);
             route.TimeToLocation = TimeSpan.FromSeconds(duration);
             Route = route;
 

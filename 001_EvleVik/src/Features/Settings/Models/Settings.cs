@@ -332,6 +332,11 @@ public class Settings : BindableBase
     }
 
     public virtual bool ImperialUnits => UnitOfMeasure == UnitOfMeasure.Mile;
+
+    /// <summary>
+    /// Metres in the unit the distance converter reads: kilometres, or miles with imperial units.
+    /// </summary>
+    public virtual double KilometersOrMiles(double meters) => meters / (ImperialUnits ? 1609.344 : 1000d);
     
     /// <summary>
     /// Lets callers refresh bindings for values that changed without going through a setter, such
