@@ -158,16 +158,27 @@ namespace EvleVik.Tests
             Assert.Contains("answer: Public transport | My location | BLE Log | Fake GPS", run.After("tool 2"));
         }
 
+        // Delete account: No keeps what is shown; Yes clears the name and the gender on the screen at once.
+        [Fact]
+        public void DeleteAccountClearsTheShownGenderOnlyWhenConfirmed()
+        {
+            var run = Phone.Run(_server, new[] { "wait 2", "answer Close", "tool 1", "tap 4" }.Concat(Enumerable.Repeat("tap 1", 8))
+                .Concat(new[] { "type 1 Dana", "pick 2 Female", "tool 2", "answer No", "tool 2", "answer Yes" }).ToArray());
+
+            Assert.Contains("picker Select your gender: Female", run.After("answer No"));
+            Assert.Contains("[1] entry: \"\"\nGender\n[2] picker Select your gender: - ", run.After("answer Yes"));
+        }
+
         // The privacy policy page that fails to load offers TRY AGAIN and CLOSE; close goes back.
         [Fact]
         public void APrivacyPolicyThatFailsToLoadOffersTryAgainOrClose()
         {
             var run = Phone.Run(_server, null, env => env["EVLEVIK_BASE_URL"] = "http://127.0.0.1:1",
-                "wait 1", "tool 1", "tap 8", "answer TRY AGAIN", "answer CLOSE");
+                "wait 1", "tool 1", "tap 8", "wait 2", "answer TRY AGAIN", "wait 2", "answer CLOSE");
 
-            Assert.Contains("== alert: Failure ==\nPrivacy Policy failed to load\nanswer: TRY AGAIN | CLOSE", run.After(2));
-            Assert.Contains("== alert: Failure ==", run.After(3));
-            Assert.Contains("== HomePage ==", run.After(4));
+            Assert.Contains("== alert: Failure ==\nPrivacy Policy failed to load\nanswer: TRY AGAIN | CLOSE", run.After(3));
+            Assert.Contains("== alert: Failure ==", run.After(5));
+            Assert.Contains("== HomePage ==", run.After(6));
         }
 
         // The GPS-monitored PelvoNo alone is near but not current, so More devices counts it; choosing

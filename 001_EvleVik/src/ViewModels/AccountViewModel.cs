@@ -66,7 +66,7 @@ namespace EvleVik.ViewModels
                 Account.Clear();
                 // Re-read after Clear so that leaving the screen writes back the cleared gender
                 // rather than the one held before deletion.
-                _gender = Account.Gender;
+                Gender = Account.Gender;
                 Account.SetToPreferences();
             }
         }
