@@ -67,6 +67,7 @@ namespace EvleVik.BLE.Devices
 				_deviceTimer = new DeviceTimer(TrafficLightRefresh
 					, TrafficLightRefreshInterval);
 
+			MessagingCenter.Unsubscribe<object, string>(this, XfMessages.TrafficLightCommandSent);
 			MessagingCenter.Subscribe<object, string>(this, XfMessages.TrafficLightCommandSent, TrafficLightCommandSentCallback);
 			TrafficLightRefresh();
 		}
