@@ -16,7 +16,7 @@ namespace EvleVik.BLE.Utils
         /// </summary>
         /// <param name="a32BitValue">32 bit value of an enabled Bluetooth Service</param>
         public static Guid Convert32BitUuidTo128Uuid(uint a32BitValue) =>
-            new Guid($"{{0000{a32BitValue:X8}-0000-1000-8000-00805F9B34FB}}");
+            new Guid($"{{{a32BitValue:X8}-0000-1000-8000-00805F9B34FB}}");
 
         /// <summary>
         /// Base UUID that the 16 and 32 bit converters above splice their value into.
