@@ -15,7 +15,7 @@ namespace EvleVik.Converters
         /// </summary>
         public virtual object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var parsed = Guid.TryParse(value.ToString(), out Guid uuid);
+            var parsed = Guid.TryParse(value?.ToString(), out Guid uuid);
             return parsed ? Constants.UuidToMacAddress(uuid) : value;
         }
 
