@@ -81,6 +81,7 @@ namespace EvleVik.Features.LightRail.ViewModels.Common
                 LightRailLine = new ObtenexLineViewModel(dtos);
                 // Defaults to the first route; an empty route list leaves it null.
                 SelectedRoute = LightRailLine.Routes.FirstOrDefault();
+                ApplyNavigationParameters(parameters);
             }
             catch (Exception exception)
             {
@@ -94,10 +95,15 @@ namespace EvleVik.Features.LightRail.ViewModels.Common
         {
             base.OnNavigatedTo(parameters);
 
-            // Skipped while the routes have not loaded yet, so route or stop ids passed before
-            // then are not applied.
+            // Skipped while the routes have not loaded yet; Initialize applies the route or stop
+            // ids once the load finishes.
             if (LightRailLine == null) return;
 
+            ApplyNavigationParameters(parameters);
+        }
+
+        private void ApplyNavigationParameters(INavigationParameters parameters)
+        {
             if (parameters.ContainsKey(nameof(ObtenexRouteDto.RouteId)))
             {
                 var routeId = parameters.GetValue<string>(nameof(ObtenexRouteDto.RouteId));
