@@ -151,18 +151,21 @@ namespace EvleVik.Tests
             Assert.Contains("toast: HttpRequestException: The proxy tunnel request", run.After("answer כלכליסט"));
         }
 
-        // Directions from the device's location to a suggested place, then the nearby devices on the map.
+        // Directions from the device's location to a suggested place, then the nearby devices on the map,
+        // which stay there after directions again.
         [Fact]
         public void MapDirectionsAndNearbyDevices()
         {
             var run = Phone.Run(_server, Then(Admin("admin"), "tool 2", "answer @BETA: Map", "tool 2", "answer Get Directions",
-                "wait 1", "tap 2", "type 3 Western", "select 5", "tap 5", "tool 2", "answer Show Nearby Devices (10.000 Km)"));
+                "wait 1", "tap 2", "type 3 Western", "select 5", "tap 5", "tool 2", "answer Show Nearby Devices (10.000 Km)",
+                "tool 2", "answer Get Directions", "wait 1", "tap 2", "type 3 Western", "select 5", "tool 1"));
 
             Assert.Contains("row: Western Wall | Western Wall Plaza, Old City, Jerusalem, Israel", run.After("type 3"));
             var map = run.After("tap 5");
             Assert.Contains("pins: You are Here 31.7784,35.2066 | Destination 31.7767,35.2345; lines: 1", map);
             Assert.Contains("3 minutes (2.644 km)", map);
             Assert.Contains("Bus stop Jaffa / Strauss 31.779,35.2075", run.After("answer Show Nearby"));
+            Assert.Contains("Bus stop Jaffa / Strauss 31.779,35.2075", run.After("tool 1"));
         }
 
         // The app link https://<host>/app/directions opens the map with the geocoded destination.

@@ -239,6 +239,12 @@ namespace EvleVik.Features.Maps.ViewModels
                     await FitMapBounds();
                 }
 
+                // Nearby pins that this instance was already showing are put back on the map.
+                if (ShowingNearbyDevices)
+                {
+                    Pins.AddRange(_nearbyPins, NotifyCollectionChangedAction.Add);
+                }
+
                 // This restores nearby devices that were showing when the previous instance was
                 // destroyed, and skips loading if they are already shown.
                 if (ShowNearbyDevices && !ShowingNearbyDevices)
