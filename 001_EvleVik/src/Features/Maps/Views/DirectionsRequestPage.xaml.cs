@@ -22,7 +22,7 @@ public partial class DirectionsRequestPage: BaseContentPage<DirectionsRequestVie
         {
             // Reverses each entry row's flex order so the location button sits on the leading side
             // in right-to-left languages.
-            EntryFlexLayout1.Direction = EntryFlexLayout2.Direction = FlexDirection.ColumnReverse;
+            EntryFlexLayout1.Direction = EntryFlexLayout2.Direction = FlexDirection.RowReverse;
         }
     }
 
