@@ -22,7 +22,7 @@ namespace EvleVik.Features.Rss.ViewModels
         private readonly DelegateCommand<SyndicationItem> _selectItemCommand;
         private readonly DelegateCommand _selectChannelCommand;
 
-        public virtual List<SyndicationItem> Items { get => _items; private set => _items = value; }
+        public virtual List<SyndicationItem> Items { get => _items; private set => SetProperty(ref _items, value); }
         public virtual DelegateCommand RefreshCommand => _refreshCommand;
         public virtual DelegateCommand<SyndicationItem> SelectItemCommand => _selectItemCommand;
         public virtual DelegateCommand SelectChannelCommand => _selectChannelCommand;
