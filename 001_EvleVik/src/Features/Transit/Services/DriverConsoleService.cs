@@ -48,7 +48,19 @@ namespace EvleVik.Features.Transit.Services
                 {
                     Crashes.TrackError(error);
                     await Task.Delay(TimeSpan.Zero);
-                    await hubConnection.StartAsync();
+                    try
+                    {
+                        await hubConnection.StartAsync();
+                    }
+                    catch (Exception ex)
+                    {
+                        Crashes.TrackError(ex);
+                        // The next call builds a new connection instead of reusing this closed one.
+                        if (ReferenceEquals(_hubConnection, hubConnection))
+                        {
+                            _hubConnection = null;
+                        }
+                    }
                 };
 
                 hubConnection.On<BookingRequest>("BusBooking", BusBookingHandler);
