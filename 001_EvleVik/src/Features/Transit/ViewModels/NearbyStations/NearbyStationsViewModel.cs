@@ -263,8 +263,8 @@ namespace EvleVik.Features.Transit.ViewModels.NearbyStations
             filterText = filterText.ToLowerInvariant();
             return _items
                 .Where(dto =>
-                    (dto.Stop != null && dto.Stop.StopName.ToLowerInvariant().Contains(filterText)) ||
-                    (dto.Stop != null && dto.Stop.StopCode.ToLowerInvariant().Contains(filterText)))
+                    (dto.Stop != null && dto.Stop.StopName?.ToLowerInvariant().Contains(filterText) == true) ||
+                    (dto.Stop != null && dto.Stop.StopCode?.ToLowerInvariant().Contains(filterText) == true))
                 .ToList();
         }
     }
