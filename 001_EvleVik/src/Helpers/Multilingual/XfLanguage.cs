@@ -156,9 +156,9 @@ namespace EvleVik.Helpers.Multilingual
             $"{Language}{Environment.NewLine}{MyStrings.IsCurrentLanguage}" : Language ?? "";
 
         /// <summary>
-        /// Throws NullReferenceException when the settings culture name matches no entry, because
+        /// Returns false when the settings culture name matches no entry, because
         /// CurrentLanguage is then null.
         /// </summary>
-        public virtual bool IsCurrentLanguage => CurrentLanguage.CultureName.Equals(CultureName);
+        public virtual bool IsCurrentLanguage => CurrentLanguage?.CultureName.Equals(CultureName) ?? false;
     }
 }
