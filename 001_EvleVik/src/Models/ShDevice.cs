@@ -232,6 +232,8 @@ namespace EvleVik.Models
                             serviceCallResult = await ShService.GetDevicesByIdentifierAsync(identifier, _serviceReq.Guid, _cancellationTokenSource.Token);
                         }
 
+                        if (!identifier.Equals(Identifier)) return;
+
                         _serviceReq.Id = serviceCallResult.ServiceReq.Id;
                         _serviceReq.Guid = serviceCallResult.ServiceReq.Guid;
                     }
