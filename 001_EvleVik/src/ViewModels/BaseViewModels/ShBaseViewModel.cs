@@ -247,7 +247,7 @@ namespace EvleVik.ViewModels.BaseViewModels
 
                 if (playAudio)
                 {
-                    if (InterruptPlayingAudio || AudioPlayer.IsPlaying() == false)
+                    if (InterruptPlayingAudio || AudioPlayer.IsPlaying() == false || !audioResource!.HasUrl)
                     {
                         PlayAudioResource(audioResource!);
                     }
