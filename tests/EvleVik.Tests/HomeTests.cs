@@ -184,12 +184,13 @@ namespace EvleVik.Tests
         // The GPS-monitored PelvoNo alone is near but not current, so More devices counts it; choosing
         // it leaves it out of the count and looks it up by identifier; its menu: the compass (heading
         // from the device file, the device's POI within the tolerance: beep and toast), dial, browse,
-        // its app and share with the address and location filled.
+        // its app and share with the address and location filled (the link's numbers invariant on a
+        // German phone).
         [Fact]
         public void AChosenDevicesMenuRunsCompassDialBrowseAppAndShare()
         {
             var log = _server.Log.Length;
-            var run = Phone.Run(_server, Only("PelvoNo", d => d["heading"] = 100), "wait 2", "answer Close", "tap 1", "select 1",
+            var run = Phone.Run(_server, Only("PelvoNo", d => { d["heading"] = 100; d["locale"] = "de-DE"; }), "wait 2", "answer Close", "tap 1", "select 1",
                 "tap 8", "tap 2", "wait 4", "back", "tap 8", "tap 4", "answer Continue", "tap 8", "tap 6",
                 "tap 8", "tap 8", "tap 8", "tap 10");
 

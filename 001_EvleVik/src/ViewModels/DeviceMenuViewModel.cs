@@ -183,7 +183,7 @@ public class DeviceMenuViewModel : DeviceBaseViewModel
         {
             // With latitude 48.1 and longitude 11.5 the placeholder becomes a maps search link
             // ending in query=48.1,11.5.
-            result = result.Replace("{LOCATION}", $"https://www.google.com/maps/search/?api=1&query={location.Latitude},{location.Longitude}");
+            result = result.Replace("{LOCATION}", FormattableString.Invariant($"https://www.google.com/maps/search/?api=1&query={location.Latitude},{location.Longitude}"));
         }
 
         if (result.Contains("{ADDRESS}"))
