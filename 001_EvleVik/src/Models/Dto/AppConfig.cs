@@ -67,7 +67,11 @@ namespace EvleVik.Models.Dto
         public static string ComputeHash(string str)
         {
             var asciiBytes = Encoding.UTF8.GetBytes(str);
-            var hash = BitConverter.ToString(Sha1.ComputeHash(asciiBytes));
+            string hash;
+            lock (Sha1)
+            {
+                hash = BitConverter.ToString(Sha1.ComputeHash(asciiBytes));
+            }
             return hash;
         }
 
