@@ -92,7 +92,7 @@ namespace EvleVik.ViewModels.BaseViewModels
                 if (string.Equals(_title, value))
                     return;
                 SetProperty(ref _title, value);
-                OnPropertyChanged(wmtn.HelpText);
+                OnPropertyChanged(MemberNames.HelpText);
             }
         }
 
@@ -126,7 +126,7 @@ namespace EvleVik.ViewModels.BaseViewModels
                 if (_isBusy == value)
                     return;
                 SetProperty(ref _isBusy, value, OnBusyChanged);
-                OnPropertyChanged(wmtn.IsNotBusy);
+                OnPropertyChanged(MemberNames.IsNotBusy);
             }
         }
 

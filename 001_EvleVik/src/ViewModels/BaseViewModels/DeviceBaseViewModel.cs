@@ -60,8 +60,8 @@ namespace EvleVik.ViewModels.BaseViewModels
             {
                 switch (args.PropertyName)
                 {
-                    case wmtn.Identifier:
-                    case wmtn.DeviceDto:
+                    case MemberNames.Identifier:
+                    case MemberNames.DeviceDto:
                         RaisePropertyChanged(nameof(Title));
                         break;
                 }

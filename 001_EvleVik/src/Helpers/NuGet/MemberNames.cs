@@ -4,7 +4,7 @@ namespace EvleVik.Helpers.NuGet
     /// Member names raised in PropertyChanged by other members, as constants so they can be used
     /// as case labels.
     /// </summary>
-    public static class wmtn
+    public static class MemberNames
     {
         public const string HelpText = nameof(HelpText);
         public const string IsNotBusy = nameof(IsNotBusy);
