@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using Humanizer;
 using Newtonsoft.Json;
 using Prism.Ioc;
 using Prism.Mvvm;
+using Admin.Shared.Extensions;
 using EvleVik.Extensions;
 using EvleVik.Helpers;
 using EvleVik.Models.Dto;
@@ -23,7 +23,6 @@ namespace EvleVik.Models.Dto
     /// </summary>
     public class AppConfig : BindableBase
     {
-        private static readonly SHA1 Sha1 = SHA1.Create();
         /// <summary>
         /// The first read of Instance loads the stored JSON, starts a refresh and subscribes to
         /// header changes. Later reads return that same object.
@@ -66,13 +65,7 @@ namespace EvleVik.Models.Dto
         /// </summary>
         public static string ComputeHash(string str)
         {
-            var asciiBytes = Encoding.UTF8.GetBytes(str);
-            string hash;
-            lock (Sha1)
-            {
-                hash = BitConverter.ToString(Sha1.ComputeHash(asciiBytes));
-            }
-            return hash;
+            return str.ComputeHash();
         }
 
         public static AppConfig Instance => Lazy.Value;
