@@ -132,11 +132,12 @@ namespace EvleVik.Tests
         // The admin "Try Me" sheet on the CallHear: each command's frame goes out and "Command
         // executed" is shown; the change goes through PasswordPopup; enabling and resetting are
         // confirmed; disabling a device without a password is refused. The BLE log shows the
-        // commands, and Clear empties it.
+        // commands, and Clear empties it. The request log records the change without the password.
         [Fact]
         public void TryMeSendsTheCallHearCommandsAndTheBleLogShowsThem()
         {
             var n = Admin.Length;
+            var log = _server.Log.Length;
             var run = Phone.Run(_server, AsAdmin("tap 1", "wait 1",
                 "tap 3", "answer Button-1 (Door Bell)", "wait 1", "tap 3", "answer Button-2 (Door Open)", "wait 1",
                 "tap 3", "answer Change Password", "type 1 1234", "type 2 5678", "tap 4", "wait 1",
@@ -153,6 +154,21 @@ namespace EvleVik.Tests
             Assert.DoesNotContain("BLE write", run.After(n + 19) + run.After(n + 20));
             InOrder(run.After(n + 31), "ChangeDeviceType[", "Reset Passwords[", "Change Password[", "Door Bell[", "Start continuous scanning");
             Assert.DoesNotContain("Door Bell[", run.After(n + 32));
+            Assert.Contains("log-requests: {\"ServiceApi\":109,\"DevIdentity\":\"1001\",\"UserName\":\"admin\",\"ParamN\":null,\"ParamS\":\"\"}",
+                _server.Log.Substring(log));
+        }
+
+        // A command whose notifications can't be enabled (this SH300 lacks notify) fails like any
+        // other: the page's beep buttons come back, and the app goes on.
+        [Fact]
+        public void ACommandWhoseNotificationsFailEndsAsFailed()
+        {
+            var run = Phone.Run(_server, device => Peripheral(device, "SH300-01")["characteristics"][1]["properties"] = new JArray("read"),
+                AsAdmin("tap 1", "wait 1", "tap 15", "answer SH300 Control Page", "wait 2", "tap 2", "wait 3"));
+
+            var n = Admin.Length;
+            Assert.Contains("[2] button: External beep (disabled)", run.After(n + 5));
+            Assert.Contains("[2] button: External beep\n", run.After(n + 6));
         }
 
         // The Try Me sheets of the traffic light (short and long pulse, conversion), the PelvoNo

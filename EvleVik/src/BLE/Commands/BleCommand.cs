@@ -138,6 +138,15 @@ namespace EvleVik.BLE.Commands
 
 		public virtual void Send(Action<BleCommand, bool> commandSentCallback)
 		{
+			// A command object can be sent only once at a time; a second Send while in flight is
+			// rejected before it touches the callback, the scanner or the lock of the first.
+			if (_sending)
+			{
+				Log($"ERROR {new CommandIsInUseException().Message}");
+				commandSentCallback?.Invoke(this, false);
+				return;
+			}
+
 			// Stored before anything else so that every failure path below can still report false
 			// to the caller.
 			_commandSentCallback = commandSentCallback;
@@ -161,11 +170,6 @@ namespace EvleVik.BLE.Commands
 				
 				if (BleDevice.IsDisposed)
 					throw new BleDeviceIsDisposedException();
-
-				// A command object can be sent only once at a time; a second Send while in flight
-				// is rejected.
-				if (_sending)
-					throw new CommandIsInUseException();
 
 				_sending = true;
 				// Zero wait: a device already busy with another command is rejected at once
@@ -264,20 +268,27 @@ namespace EvleVik.BLE.Commands
 				.Timeout(_operationTimeout)
 				.Subscribe(async characteristic =>
 				    {
-					    _notificationCharacteristic = characteristic;
-					    await _notificationCharacteristic.EnableNotifications(false);
-					    
-					    _notificationReceivedSubscription = _notificationCharacteristic.WhenNotificationReceived()
-						    .Timeout(_operationTimeout)
-						    .Subscribe(result =>
-						    {
-							    WhenNotificationReceived(result.Data);
-							    Console.WriteLine($"{result.Data?.Length ?? 0}");
-						    },
-							    exception => OnError(ErrorReason.WhenNotificationReceived, exception));
+					    try
+					    {
+						    _notificationCharacteristic = characteristic;
+						    await _notificationCharacteristic.EnableNotifications(false);
+						    
+						    _notificationReceivedSubscription = _notificationCharacteristic.WhenNotificationReceived()
+							    .Timeout(_operationTimeout)
+							    .Subscribe(result =>
+							    {
+								    WhenNotificationReceived(result.Data);
+								    Console.WriteLine($"{result.Data?.Length ?? 0}");
+							    },
+								    exception => OnError(ErrorReason.WhenNotificationReceived, exception));
 
-					    // write after the expectation to receive notification is set
-					    SendData(data);
+						    // write after the expectation to receive notification is set
+						    SendData(data);
+					    }
+					    catch (Exception exception)
+					    {
+						    OnError(ErrorReason.WhenNotificationCharacteristicsDiscovered, exception);
+					    }
 				    }
 				    , exception => OnError(ErrorReason.WhenNotificationCharacteristicsDiscovered, exception));
 		}
@@ -506,8 +517,9 @@ namespace EvleVik.BLE.Commands
 					Log(VerboseLogging, "disposing: cancel-connection.");
 
 					// Disconnects when this command opened the link and no chained command will
-					// reuse it, or on any failure while connected.
-					if (CancelConnection && (NextCommand == null || _commandSent == false) || BluetoothDevice != null && BluetoothDevice.IsConnected() && _commandSent == false)
+					// reuse it, or on any failure while connected; only a command that took the
+					// device's lock owns its link, so a busy device's connection stays.
+					if (_lockTaken && (CancelConnection && (NextCommand == null || _commandSent == false) || BluetoothDevice != null && BluetoothDevice.IsConnected() && _commandSent == false))
 					{
 						BluetoothDevice?.SafeCancelConnection();
 					}

@@ -56,16 +56,25 @@ namespace EvleVik.ViewModels.BaseViewModels
             SubTitle = DeviceMenuViewModel.MenuItem(commandId)?.Label ?? string.Empty;
             // Title is derived, so it is re-raised when Identifier or DeviceDto changes on the
             // current device.
-            ShDevice.Current.PropertyChanged += (object sender, PropertyChangedEventArgs args) =>
+            ShDevice.Current.PropertyChanged += OnCurrentDevicePropertyChanged;
+        }
+
+        private void OnCurrentDevicePropertyChanged(object sender, PropertyChangedEventArgs args)
+        {
+            switch (args.PropertyName)
             {
-                switch (args.PropertyName)
-                {
-                    case MemberNames.Identifier:
-                    case MemberNames.DeviceDto:
-                        RaisePropertyChanged(nameof(Title));
-                        break;
-                }
-            };
+                case MemberNames.Identifier:
+                case MemberNames.DeviceDto:
+                    RaisePropertyChanged(nameof(Title));
+                    break;
+            }
+        }
+
+        public override void Destroy()
+        {
+            base.Destroy();
+
+            ShDevice.Current.PropertyChanged -= OnCurrentDevicePropertyChanged;
         }
 
     }

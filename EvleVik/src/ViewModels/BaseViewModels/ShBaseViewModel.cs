@@ -451,9 +451,9 @@ namespace EvleVik.ViewModels.BaseViewModels
                 case ResetPasswords:
                     serviceApiDto = ServiceReqDto.ServiceApiDto.TCallHearResetPwd;
                     break;
-                case ChangePassword changePassword:
+                case ChangePassword:
+                    // The new password stays off the request log.
                     serviceApiDto = ServiceReqDto.ServiceApiDto.TCallHearChangePwd;
-                    paramS = changePassword.NewPassword;
                     break;
             }
 
