@@ -440,7 +440,6 @@ namespace EvleVik.ViewModels.BaseViewModels
             }
 
             ServiceReqDto.ServiceApiDto? serviceApiDto = null;
-            var paramS = string.Empty;
             switch (callHearCommand)
             {
                 case EnablePassword enablePassword:
@@ -464,7 +463,7 @@ namespace EvleVik.ViewModels.BaseViewModels
                     ServiceApi = serviceApiDto.Value,
                     DevIdentity = callHearCommand.CallHear.Identifier,
                     UserName = Account.Instance.FullName,
-                    ParamS = paramS
+                    ParamS = string.Empty
                 });
             }
         }
